@@ -7,14 +7,12 @@ using DalvoniaSharedLib;
 using GenieLog;
 using System.Text;
 using Dalvonia.BackupManager;
-using Settings;
 using Dalvonia.DeltaManagers;
 using System.Globalization;
 using Dalvonia.CommonTypes;
 using System.Windows.Forms;
 using System.Data.SQLite;
 using System.Data.Common;
-using Dalvonia.PSTManager;
 
 namespace Dalvonia.Versioning
 {
@@ -22,6 +20,7 @@ namespace Dalvonia.Versioning
     {
         #region Members
         static string s_sSnapshotTableName = "BackupSnapshot";
+        static string s_sCreateSnapshotTable = "CREATE TABLE IF NOT EXISTS {0} (hash TEXT PRIMARY KEY , moddate TEXT, size INTEGER ,ItemPath TEXT, flags INTEGER, backupdate TEXT)";
 
         // the thread worker that will serializeDeserialize the bus colelction into the file
         private System.ComponentModel.BackgroundWorker BackgroundSerializeDeserialize;
@@ -471,6 +470,8 @@ namespace Dalvonia.Versioning
         {
             try
             {
+                // the completion event is set by the previous job: a new job starts unfinished
+                m_evtProcessingCompleted.Reset();
                 // Every call creates a new worker. A worker started earlier is not awaited or
                 // stopped.
                 BackgroundSerializeDeserialize = new System.ComponentModel.BackgroundWorker();
@@ -495,6 +496,8 @@ namespace Dalvonia.Versioning
         {
             try
             {
+                // the completion event is set by the previous job: a new job starts unfinished
+                m_evtProcessingCompleted.Reset();
                 BackgroundSerializeDeserialize = new System.ComponentModel.BackgroundWorker();
                 BackgroundSerializeDeserialize.DoWork -= OnVersioningProcessor_DoWork;
                 BackgroundSerializeDeserialize.DoWork += OnVersioningProcessor_DoWork;
@@ -589,7 +592,7 @@ namespace Dalvonia.Versioning
                     // The INSERT in AddItem relies on this column order. moddate and backupdate
                     // are TEXT holding file-time numbers, which the readers parse with
                     // Convert.ToInt64.
-                    string cmd = string.Format("CREATE TABLE IF NOT EXISTS {0} (hash TEXT PRIMARY KEY , moddate TEXT, size INTEGER ,ItemPath TEXT, flags INTEGER, backupdate TEXT)", sTableName);
+                    string cmd = string.Format(s_sCreateSnapshotTable, sTableName);
                     command.CommandText = cmd;
                     command.ExecuteNonQuery();
                 }
@@ -614,9 +617,8 @@ namespace Dalvonia.Versioning
             // the the deserialize or the serialize based on the thread data
             e.Result = SerializeDeserialize(e);
 
-            // DoWork sets the event as soon as the work returns, and the Completed handler sets it
-            // again later. Waiters are released at the first Set, which can come before
-            // RunWorkerCompleted has run.
+            // DoWork sets the event as soon as the work returns. Each new job resets it first, so
+            // the Completed handler, which can run after the next job has started, leaves it alone.
             m_evtProcessingCompleted.Set();            
         }
 
@@ -668,32 +670,41 @@ namespace Dalvonia.Versioning
                         {
                             lock (_dbConnLock)
                             {
+                                // the snapshot is written into the given file, its table created if missing
+                                s_connection = new SQLiteConnection(s_connectionStringBuilder.ConnectionString);
+                                s_connection.Open();
+                                new SQLiteCommand(String.Format(s_sCreateSnapshotTable, s_sSnapshotTableName), s_connection).ExecuteNonQuery();
                                 using (SQLiteTransaction transaction = s_connection.BeginTransaction())
                                 {
 
-                                    using (SQLiteCommand cmd = new SQLiteCommand(m_dbConn))
+                                    using (SQLiteCommand cmd = new SQLiteCommand(s_connection))
                                     {
-                                        SQLiteParameter param_hash = new SQLiteParameter();
-                                        SQLiteParameter param_moddate = new SQLiteParameter();
-                                        SQLiteParameter param_size = new SQLiteParameter();
-                                        SQLiteParameter param_namepath = new SQLiteParameter();
-                                        SQLiteParameter param_flags = new SQLiteParameter();
-                                        SQLiteParameter param_backupdate = new SQLiteParameter();
+                                        SQLiteParameter param_hash = new SQLiteParameter("@hash");
+                                        SQLiteParameter param_moddate = new SQLiteParameter("@moddate");
+                                        SQLiteParameter param_size = new SQLiteParameter("@size");
+                                        SQLiteParameter param_namepath = new SQLiteParameter("@ItemPath");
+                                        SQLiteParameter param_flags = new SQLiteParameter("@flags");
+                                        SQLiteParameter param_backupdate = new SQLiteParameter("@backupdate");
 
-                                        cmd.CommandText = String.Format("INSERT INTO {0} VALUES(@hash,@moddate,@size,@backupdate,@ItemPath,@flags)", s_sSnapshotTableName);
+                                        cmd.CommandText = String.Format("INSERT INTO {0} VALUES(@hash,@moddate,@size,@ItemPath,@flags,@backupdate)", s_sSnapshotTableName);
                                         cmd.Parameters.Add(param_hash);
                                         cmd.Parameters.Add(param_moddate);
                                         cmd.Parameters.Add(param_size);
+                                        cmd.Parameters.Add(param_namepath);
                                         cmd.Parameters.Add(param_flags);
                                         cmd.Parameters.Add(param_backupdate);
 
                                         foreach (ulong key in m_dicCachedDBRecords.Keys)
                                         {
                                             VersioningInfo currItem = m_dicCachedDBRecords[key];
+                                            // the cache holds no path: it is read from the current table
+                                            VersioningInfoEx backedUpItem;
+                                            GetBackupItemByKey(key, out backedUpItem);
 
-                                            param_hash.Value = key; 
-                                            param_moddate.Value = currItem.m_ModDate; 
+                                            param_hash.Value = key.ToString();
+                                            param_moddate.Value = currItem.m_ModDate.ToFileTimeUtc();
                                             param_size.Value = currItem.m_llSize;
+                                            param_namepath.Value = backedUpItem.m_sItemFullPath;
                                             param_flags.Value = currItem.m_flags;
                                             param_backupdate.Value = DateTime.Now.ToFileTimeUtc();
 
@@ -795,6 +806,8 @@ namespace Dalvonia.Versioning
                     dbReader.Close();
                     dbReader.Dispose();
                 }
+                if (s_connection != null)
+                    s_connection.Close();
             }
 
             return 1;
@@ -803,7 +816,6 @@ namespace Dalvonia.Versioning
         // the worker thread now has finished, we now ccan say he has completed processing the list
         private void OnVersioningProcessor_Completed(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            m_evtProcessingCompleted.Set();
         }
 
         public override bool StopProcessing()
@@ -1057,8 +1069,9 @@ namespace Dalvonia.Versioning
 
                     CoreStaticMembers.ologger.LogToFile(String.Format("Comapring: {0} to {1}", ZlpPathHelper.GetParentPath(old_val.m_sItemFullPath).ToString().TrimLongPathSymbol(), sOldPath));
                     // Only entries whose parent path, with a backslash added, starts with sOldPath
-                    // are renamed. The compare ignores case.
-                    if (String.Compare(ZlpPathHelper.GetParentPath(old_val.m_sItemFullPath).ToString().TrimLongPathSymbol().AddBS(), 0, sOldPath, 0, sOldPath.Length, true) == 0)
+                    // and a backslash are renamed, so a sibling such as "C:\AB" is left alone. The
+                    // compare ignores case.
+                    if (String.Compare(ZlpPathHelper.GetParentPath(old_val.m_sItemFullPath).ToString().TrimLongPathSymbol().AddBS(), 0, sOldPath.AddBS(), 0, sOldPath.AddBS().Length, true) == 0)
                     {
                         // Example: item "C:\A\x\f.txt" with sOldPath "C:\A". Removing 4 characters
                         // gives "\x\f.txt", trimming gives "x\f.txt", and combining with sNewPath
@@ -1737,7 +1750,7 @@ namespace Dalvonia.Versioning
             try
             {
                 // 10-05-2016 >> Disable the PST deletion for 7.8.2 release
-                if (Convert.ToInt32((string)Settings.GetInstance().GetValue("AppConfig:EditionMode", SettingsType.SETTINGS_HKCU_TYPE)) == 1)
+                if (Convert.ToInt32((string)Settings.GetInstance().GetValue("AppConfig:EditionMode", Settings.SettingsType.SETTINGS_HKCU_TYPE)) == 1)
                 {
                     return true;
                 }

@@ -6,12 +6,9 @@ using System.Windows.Forms;
 using GenieLog;
 using Dalvonia.CommonTypes;
 using Dalvonia.CommonTypes.MachineInfo;
-using Dalvonia.Loging;
 using QuavaNix;
-using Dalvonia.RestoreManager;
 using Dalvonia.Theme;
 using DalvoniaListViewLib;
-using DalvoniaSchedulerClientCrossPlatform.FautManagement;
 using DalvoniaSharedLib;
 using System.Threading;
 using ZetaLongPaths;
@@ -71,7 +68,7 @@ namespace Dalvonia
             // Trailing slashes are trimmed before hashing, so "a/b/" and "a/b" hit the same cache
             // entry.
             PathtoBrowse = PathtoBrowse.TrimEnd(pathTrim);
-            ulong dwHash = Dalvonia.Platform.ComputeHash(PathtoBrowse);
+            ulong dwHash = Dalvonia.Platform.ComputeHashEx(PathtoBrowse);
             try
             {
                 // If the cache lookup or cast throws, the inner catch falls back to a fresh server
@@ -652,6 +649,7 @@ namespace Dalvonia
                             if (NextMarker != "")
                             {
                                 SetBrowserWorkingState();
+                                browserManager.NextMarker = NextMarker;
                                 // This reload passes false for archive storage and keeps the
                                 // default forced refresh, so the cache is skipped.
                                 FetchViewFiles(VisitedDirs[CurrentIndex].ToString(), false);

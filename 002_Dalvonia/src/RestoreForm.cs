@@ -3,25 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using CloudApiPublic.Static;
-using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.SuperGrid;
-using Dalvonia.Controls;
 using Dalvonia.Forms;
-using Dalvonia.Forms.OfflineVaultLogin;
 using Dalvonia.Helpers;
 using QuavaNix.BrowserManage;
-using QuavaNix.Restore;
 using Label = System.Windows.Forms.Label;
-using QuavaNix.Settings;
-using Dalvonia.Requests;
-using Ionic.Zlib;
 using Dalvonia.CommonTypes;
 using Dalvonia.Forms.SocialLogin;
 using Dalvonia.Theme;
-using Xceed.Zip;
 using GetFilesAndFolders;
-using Dalvonia.HashCalculatorLib;
 
 
 namespace Dalvonia
@@ -142,7 +131,7 @@ namespace Dalvonia
                 SetAuthIdleState();
         }
 
-        private void SwitchToAuthenticationWorkingState()
+        private void SetAuthWorkingState()
         {
             try
             {
@@ -151,7 +140,7 @@ namespace Dalvonia
                 if (InvokeRequired)
                 {
                     if (_delSwichAuthWork == null)
-                        _delSwichAuthWork = SwitchToAuthenticationWorkingState;
+                        _delSwichAuthWork = SetAuthWorkingState;
                     // Invoke blocks the calling thread until the UI thread has run this method.
                     Invoke(_delSwichAuthWork, new object[] { });
                     return;
@@ -179,7 +168,7 @@ namespace Dalvonia
             }
         }
 
-        private void SwitchToAuthenticationIdleState()
+        private void SetAuthIdleState()
         {
             try
             {
@@ -188,7 +177,7 @@ namespace Dalvonia
                 if (InvokeRequired)
                 {
                     if (_delSwichAuthIdle == null)
-                        _delSwichAuthIdle = SwitchToAuthenticationIdleState;
+                        _delSwichAuthIdle = SetAuthIdleState;
                     Invoke(_delSwichAuthIdle, new object[] { });
                     return;
                 }
@@ -593,7 +582,7 @@ namespace Dalvonia
             {
                 // Listings are cached under a hash of the folder path. Fetching the same path
                 // again replaces the earlier entry.
-                ulong hash = Platform.ComputeHash(sPath);
+                ulong hash = Platform.ComputeHashEx(sPath);
 
                 try
                 {
@@ -723,14 +712,14 @@ namespace Dalvonia
 
         private void UpdateMachines(List<MachineItem> Machines, PlanInfo PlanInfo)
         {
-            // An empty machine list is not final for ADFS plans. The request is sent again with
-            // the user name as password, and this returns before any message is shown.
+            // An empty machine list is not final for ADFS plans. The request is sent once more
+            // with the user name as password; a second empty list shows the message.
             if (Machines.Count == 0)
             {
                 if (PlanInfo != null)
                 {
                     _UserInfo.PlanInfo = PlanInfo;
-                    if (PlanInfo.IsADFS)
+                    if (PlanInfo.IsADFS && _UserInfo.Password != _UserInfo.UserName)
                     {
                         _UserInfo.Password = _UserInfo.UserName;
                         // This restart neither aborts nor joins the current _GetMachinesThread; it
@@ -806,9 +795,10 @@ namespace Dalvonia
         void ListMachinesErrorHandler(DalvoniaSharedLib.DalvoniaErrorCodes code)
         {
             SetBrowserIdleState();
-            // Restores the credentials saved at the last successful machine selection. If no
-            // selection has succeeded yet, _OriginalUserInfo may still be null.
-            _UserInfo = new UserInfo(_OriginalUserInfo);
+            // Restores the credentials saved at the last successful machine selection. Before the
+            // first one there is no snapshot, and _UserInfo is kept.
+            if (_OriginalUserInfo != null)
+                _UserInfo = new UserInfo(_OriginalUserInfo);
             switch (code)
             {
                 // Wrong password, unknown account and a failed server connection all show the same
