@@ -30,38 +30,14 @@ namespace QuavaNix.BrowserManage
         public void GetServerURL(UserInfo oUserInfo)
         {
             string sServerURL = "";
-            DalvoniaErrorCodes code;
-            try
-            {
-                code = CloudFolder.ResolveServer(oUserInfo, out sServerURL);
-            }
-            catch (Exception)
-            {
-                code = DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
-            }
-            if (code == DalvoniaErrorCodes.Success)
-                eventServerURLComplete?.Invoke(sServerURL);
-            else
-                eventServerURLError?.Invoke(code);
+            CloudFolder.Answer(() => CloudFolder.ResolveServer(oUserInfo, out sServerURL), () => eventServerURLComplete?.Invoke(sServerURL), eventServerURLError);
         }
 
         public void GetMachinesList(UserInfo oUserInfo)
         {
             List<MachineItem> Machines = new List<MachineItem>();
             PlanInfo oPlanInfo = null;
-            DalvoniaErrorCodes code;
-            try
-            {
-                code = CloudFolder.ListMachines(oUserInfo, false, Machines, out oPlanInfo);
-            }
-            catch (Exception)
-            {
-                code = DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
-            }
-            if (code == DalvoniaErrorCodes.Success)
-                eventMachinesListed?.Invoke(Machines, oPlanInfo);
-            else
-                eventListMachinesError?.Invoke(code);
+            CloudFolder.Answer(() => CloudFolder.ListMachines(oUserInfo, false, Machines, out oPlanInfo), () => eventMachinesListed?.Invoke(Machines, oPlanInfo), eventListMachinesError);
         }
 
         // Lists the folder sPath ("" = root) of machine oUserInfo.GUID, one page from NextMarker
@@ -74,19 +50,8 @@ namespace QuavaNix.BrowserManage
             ArrayList files = new ArrayList();
             string sNextMarker = "";
             bool bIsColdListing = false;
-            DalvoniaErrorCodes code;
-            try
-            {
-                code = CloudFolder.ListFiles(oUserInfo, sPath, !bIsMobile && !bIsAndroid, sMarker, files, out sNextMarker, out bIsColdListing);
-            }
-            catch (Exception)
-            {
-                code = DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
-            }
-            if (code == DalvoniaErrorCodes.Success)
-                eventFilesListed?.Invoke(files, sPath, bIsColdListing, sNextMarker, !string.IsNullOrEmpty(sMarker));
-            else
-                eventListFilesError?.Invoke(code);
+            CloudFolder.Answer(() => CloudFolder.ListFiles(oUserInfo, sPath, !bIsMobile && !bIsAndroid, sMarker, files, out sNextMarker, out bIsColdListing),
+                () => eventFilesListed?.Invoke(files, sPath, bIsColdListing, sNextMarker, !string.IsNullOrEmpty(sMarker)), eventListFilesError);
         }
     }
 }

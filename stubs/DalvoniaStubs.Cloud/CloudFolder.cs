@@ -31,6 +31,25 @@ namespace QuavaNix.BrowserManage
             return 100;
         }
 
+        // One call of the service: its answer on success, else the error event with the code (a
+        // data folder that cannot be read is a failed connection).
+        internal static void Answer(Func<DalvoniaErrorCodes> call, Action onSuccess, BrowserErrorDelegate onError)
+        {
+            DalvoniaErrorCodes code;
+            try
+            {
+                code = call();
+            }
+            catch (Exception)
+            {
+                code = DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
+            }
+            if (code == DalvoniaErrorCodes.Success)
+                onSuccess();
+            else
+                onError?.Invoke(code);
+        }
+
         // Key=Value lines; a missing key reads as ""
         static Dictionary<string, string> ReadIni(string sFile)
         {
