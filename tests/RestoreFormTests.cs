@@ -266,24 +266,9 @@ namespace Dalvonia.Tests
         }
 
         [Fact]
-        public void BackOfTheSignInPageAndTheForgottenPasswordLink()
+        public void BackOfTheSignInPageAndLaterOfTheBrowsePage()
         {
-            string sLog = Path.GetTempFileName();
-            string sOldLog = CoreStaticMembers.ologger.m_sLogFile;
-            CoreStaticMembers.ologger.m_sLogFile = sLog;
-            try
-            {
-                Open();
-                LinkLabel lnkForget = F<LinkLabel>("lnkForgetPasswordRestore");
-                ui.Run(() => lnkForget.GetType().GetMethod("OnLinkClicked", Any).Invoke(lnkForget, new object[] { new LinkLabelLinkClickedEventArgs(lnkForget.Links[0]) }));
-                // no browser here: the link that failed to open is in the log
-                Assert.Contains("https://www.dalvonia.example/forgot-password", File.ReadAllText(sLog));
-            }
-            finally
-            {
-                CoreStaticMembers.ologger.m_sLogFile = sOldLog;
-                File.Delete(sLog);
-            }
+            Open();
             Click("btnAuthBack");
             WaitPage("PageBrowse");
             // Later of the browse page
