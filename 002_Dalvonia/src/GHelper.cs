@@ -30,20 +30,7 @@ namespace Dalvonia
         public static string GetResourceString(string sId, bool bIdIfMissing)
         {
             if (s_dicStrings == null)
-            {
-                Dictionary<string, string> dicStrings = new Dictionary<string, string>();
-                using (StreamReader oReader = new StreamReader(typeof(GHelper).Assembly.GetManifestResourceStream("Strings.txt")))
-                {
-                    string sLine;
-                    while ((sLine = oReader.ReadLine()) != null)
-                    {
-                        int nEq = sLine.IndexOf('=');
-                        if (nEq > 0 && !sLine.StartsWith(";"))
-                            dicStrings[sLine.Substring(0, nEq)] = sLine.Substring(nEq + 1).Replace("\\n", "\n");
-                    }
-                }
-                s_dicStrings = dicStrings;
-            }
+                s_dicStrings = ReadResourceValues("Strings.txt");
             string sText;
             if (s_dicStrings.TryGetValue(sId, out sText))
                 return sText;
@@ -65,6 +52,23 @@ namespace Dalvonia
                     return new Bitmap(oImage, oImage.Width * nDpi / 96, oImage.Height * nDpi / 96);
                 }
             }
+        }
+
+        // the ID=value lines of an embedded text file; ';' starts a comment line
+        internal static Dictionary<string, string> ReadResourceValues(string sResource)
+        {
+            Dictionary<string, string> dicValues = new Dictionary<string, string>();
+            using (StreamReader oReader = new StreamReader(typeof(GHelper).Assembly.GetManifestResourceStream(sResource)))
+            {
+                string sLine;
+                while ((sLine = oReader.ReadLine()) != null)
+                {
+                    int nEq = sLine.IndexOf('=');
+                    if (nEq > 0 && !sLine.StartsWith(";"))
+                        dicValues[sLine.Substring(0, nEq).Trim()] = sLine.Substring(nEq + 1).Trim().Replace("\\n", "\n");
+                }
+            }
+            return dicValues;
         }
 
         // 512 -> "512 bytes", 1536 -> "1.5 KB", 2097152 -> "2.0 MB"

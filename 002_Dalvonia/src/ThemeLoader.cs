@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
+using System.Linq;
 
 namespace Dalvonia.Theme
 {
@@ -24,20 +24,7 @@ namespace Dalvonia.Theme
         public static Color GetColor(ColorIds id)
         {
             if (s_dicColors == null)
-            {
-                Dictionary<string, Color> dicColors = new Dictionary<string, Color>();
-                using (StreamReader oReader = new StreamReader(typeof(ThemeLoader).Assembly.GetManifestResourceStream("Theme.ini")))
-                {
-                    string sLine;
-                    while ((sLine = oReader.ReadLine()) != null)
-                    {
-                        int nEq = sLine.IndexOf('=');
-                        if (nEq > 0 && !sLine.StartsWith(";"))
-                            dicColors[sLine.Substring(0, nEq).Trim()] = ColorTranslator.FromHtml(sLine.Substring(nEq + 1).Trim());
-                    }
-                }
-                s_dicColors = dicColors;
-            }
+                s_dicColors = GHelper.ReadResourceValues("Theme.ini").ToDictionary(kv => kv.Key, kv => ColorTranslator.FromHtml(kv.Value));
             Color oColor;
             return s_dicColors.TryGetValue(id.ToString(), out oColor) ? oColor : Color.Empty;
         }
