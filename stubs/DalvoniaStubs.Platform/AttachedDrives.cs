@@ -11,8 +11,8 @@ namespace Dalvonia.BackupManager
     public class VolumesPopulator
     {
         private static readonly VolumesPopulator s_oInstance = new VolumesPopulator();
-        // attached USB drives: root -> volume ID
-        private Dictionary<string, string> m_dicUSBVolumes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        // the roots of the attached USB drives
+        private HashSet<string> m_setUSBRoots = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public static VolumesPopulator Instance()
         {
@@ -22,15 +22,14 @@ namespace Dalvonia.BackupManager
         public void LoadVolumes()
         {
             string sDrives = Environment.GetEnvironmentVariable("DALVONIA_USB_DRIVES") ?? String.Empty;
-            m_dicUSBVolumes = sDrives.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(DataXMLGenerator.NormalizeRoot).Distinct(StringComparer.OrdinalIgnoreCase)
-                .ToDictionary(s => s, s => DataXMLGenerator.GetVolumeID(s, false), StringComparer.OrdinalIgnoreCase);
+            m_setUSBRoots = new HashSet<string>(sDrives.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(DataXMLGenerator.NormalizeRoot), StringComparer.OrdinalIgnoreCase);
         }
 
+        // a listed root whose volume ID is that root's
         internal bool IsUSBVolume(string sRoot, string sVolumeID)
         {
-            string sID;
-            return m_dicUSBVolumes.TryGetValue(DataXMLGenerator.NormalizeRoot(sRoot), out sID) && sID == sVolumeID;
+            return m_setUSBRoots.Contains(DataXMLGenerator.NormalizeRoot(sRoot)) && DataXMLGenerator.GetVolumeID(sRoot, false) == sVolumeID;
         }
     }
 
