@@ -93,7 +93,7 @@ namespace Dalvonia.Tests
 
         private static void Sql(string sDb, string sCommand)
         {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + sDb))
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + sDb + ";Default Timeout=0"))
             {
                 conn.Open();
                 new SQLiteCommand(sCommand, conn).ExecuteNonQuery();
@@ -118,6 +118,11 @@ namespace Dalvonia.Tests
                 conn.Open();
                 Assert.Equal("0", new SQLiteCommand("SELECT backupdate FROM BackupSnapshot", conn).ExecuteScalar());
             }
+
+            // an open of the upgraded file leaves no lock behind once terminated (a reader left
+            // open keeps its lock until it is collected, so the check starts after a collection)
+            Open(true, sOld).vTerminateDBVersioningManager();
+            Sql(sOld, "INSERT INTO BackupSnapshot VALUES ('2', '0', 5, 'y', 0, '0')");
         }
 
         [Fact]
@@ -338,20 +343,25 @@ namespace Dalvonia.Tests
         public void HandleDeletedItemsRemovesMissingFilesOnUSBDrivesOnly()
         {
             DBVersioningManager m = Open();
-            string sGone = NewFile("gone.txt");
-            string sKept = NewFile("kept.txt");
+            string sGone = NewFile(Path.Combine("usb", "gone.txt"));
+            string sKept = NewFile(Path.Combine("usb", "kept.txt"));
+            string sOutside = NewFile("outside.txt");
             Record(m, sGone);
             Record(m, sKept);
+            Record(m, sOutside);
             m = Reload();
             File.Delete(sGone);
+            File.Delete(sOutside);
 
             Assert.Empty(m.HandleDeletedItems());
             Assert.Equal(sGone, Row(m, sGone).m_sItemFullPath);
 
-            Environment.SetEnvironmentVariable("DALVONIA_USB_DRIVES", "x" + Path.PathSeparator + Path.GetPathRoot(m_sDir).ToUpper());
+            // a missing file under a listed root is deleted, one outside every listed root stays
+            Environment.SetEnvironmentVariable("DALVONIA_USB_DRIVES", "x" + Path.PathSeparator + Path.Combine(m_sDir, "usb").ToUpper());
             List<DeletedFile> lst = m.HandleDeletedItems();
             Assert.Equal(sGone, Assert.Single(lst).sFilePath);
             Assert.Null(Row(m, sGone).m_sItemFullPath);
+            Assert.Equal(sOutside, Row(m, sOutside).m_sItemFullPath);
             Assert.Equal(sKept, Row(m, sKept).m_sItemFullPath);
             Assert.Empty(m.HandleDeletedItems());
         }

@@ -527,8 +527,10 @@ namespace Dalvonia.Versioning
                     // If the column is missing, the SELECT throws and the method returns false.
                     // Any other error also returns false, which leads CheckTable to try to add the
                     // column.
-                    SQLiteDataReader reader = new SQLiteCommand(string.Format("select {0} from {1}", columnName, tableName), m_dbConn).ExecuteReader();
-                    reader.Read();
+                    using (SQLiteDataReader reader = new SQLiteCommand(string.Format("select {0} from {1}", columnName, tableName), m_dbConn).ExecuteReader())
+                    {
+                        reader.Read();
+                    }
                 }
                 bret = true;
             }

@@ -26,20 +26,26 @@ namespace Dalvonia.BackupManager
                 .Select(DataXMLGenerator.NormalizeRoot), StringComparer.OrdinalIgnoreCase);
         }
 
-        // a listed root whose volume ID is that root's
-        internal bool IsUSBVolume(string sRoot, string sVolumeID)
+        internal bool IsUSBVolume(string sRoot)
         {
-            return m_setUSBRoots.Contains(DataXMLGenerator.NormalizeRoot(sRoot)) && DataXMLGenerator.GetVolumeID(sRoot, false) == sVolumeID;
+            return m_setUSBRoots.Contains(DataXMLGenerator.NormalizeRoot(sRoot));
+        }
+
+        // the part of sPath that is a listed root it lies under, null when it lies under none
+        internal string GetUSBRoot(string sPath)
+        {
+            string sRoot = m_setUSBRoots.FirstOrDefault(r => sPath.Length > r.Length && sPath.StartsWith(r, StringComparison.OrdinalIgnoreCase) && (sPath[r.Length] == '/' || sPath[r.Length] == '\\'));
+            return sRoot == null ? null : sPath.Substring(0, sRoot.Length);
         }
     }
 
     public class AttachedDrives
     {
-        // A drive counts as an attached USB drive when its root is listed and its volume ID is the
-        // listed volume's. An unreachable network share is reported as such.
+        // A drive counts as an attached USB drive when its root is listed. An unreachable network
+        // share is reported as such.
         public bool bShouldDeletedOrScanFromUSB(string sRoot, string sVolumeID, out bool isUSB, out bool isNetworkNotAvailable)
         {
-            isUSB = VolumesPopulator.Instance().IsUSBVolume(sRoot, sVolumeID);
+            isUSB = VolumesPopulator.Instance().IsUSBVolume(sRoot);
             string sNormalized = DataXMLGenerator.NormalizeRoot(sRoot);
             isNetworkNotAvailable = sNormalized.Length > 2 && (sNormalized.StartsWith(@"\\") || sNormalized.StartsWith("//")) && !Directory.Exists(sRoot);
             return isUSB;

@@ -32,10 +32,11 @@ namespace ZetaLongPaths
             return Path.GetDirectoryName(sPath);
         }
 
-        // the drive root without its trailing separator ("C:", "" for "/"): callers append it
+        // the drive root without its trailing separator ("C:", "" for "/"): callers append it. A
+        // path under a listed USB root lies on that attached volume, so that root is its root.
         public static string GetPathRoot(string sPath)
         {
-            return Path.GetPathRoot(sPath).TrimEnd(s_arrSeparators);
+            return (Dalvonia.BackupManager.VolumesPopulator.Instance().GetUSBRoot(sPath) ?? Path.GetPathRoot(sPath)).TrimEnd(s_arrSeparators);
         }
 
         // Joins with one separator (the one the first part uses); a leading separator of the
