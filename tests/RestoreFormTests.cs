@@ -108,12 +108,34 @@ namespace Dalvonia.Tests
             });
         }
 
+        // opens the provider's dialog and closes it with OK and sUserID
+        void SocialSignIn<T>(string sButton, string sUserID) where T : Form
+        {
+            Click(sButton);
+            T oDialog = null;
+            ui.WaitFor(() => (oDialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, sButton);
+            ui.Post(() =>
+            {
+                oDialog.Controls.OfType<TextBox>().First().Text = sUserID;
+                oDialog.AcceptButton.PerformClick();
+            });
+            ui.WaitFor(() => oDialog.IsDisposed || !oDialog.Visible, "the dialog to close");
+        }
+
+        // the last item is the first one below the visible area
+        void ScrollToTheEnd()
+        {
+            ui.Run(() => List.ClientSize = new Size(List.ClientSize.Width, List.Items[List.Items.Count - 1].Bounds.Bottom));
+            Raise(List, "OnScroll", new ScrollEventArgs(ScrollEventType.EndScroll, 0));
+        }
+
         void AssertIdleSignIn()
         {
             ui.WaitFor(() => F<object>("_CurrentPage").ToString() == "PageAuth" && F<Button>("btnLogin").Enabled && F<bool>("AuthIdle"), "an idle sign-in page");
         }
 
-        // a cloud of its own: t@x.example (machine PC: C/Data/a.txt, C/Empty) and adfs0@x.example (ADFS, no machine)
+        // a cloud of its own: t@x.example (machine PC: C/Data/a.txt, C/Empty), adfs0@x.example (ADFS, no machine)
+        // and the social id fb-9, whose service fails
         string TempCloud()
         {
             m_sTempCloud = Path.Combine(Path.GetTempPath(), "dalvonia-cloud-" + Guid.NewGuid().ToString("N"));
@@ -125,6 +147,8 @@ namespace Dalvonia.Tests
             File.WriteAllText(Path.Combine(m_sTempCloud, "t@x.example", "account.ini"), "Password=demo1234\nStatus=Active\nADFS=0\n");
             Directory.CreateDirectory(Path.Combine(m_sTempCloud, "adfs0@x.example"));
             File.WriteAllText(Path.Combine(m_sTempCloud, "adfs0@x.example", "account.ini"), "Password=demo1234\nStatus=Active\nADFS=1\n");
+            Directory.CreateDirectory(Path.Combine(m_sTempCloud, "fb-9"));
+            File.WriteAllText(Path.Combine(m_sTempCloud, "fb-9", "account.ini"), "Password=fb-9\nStatus=Broken\nADFS=0\n");
             Environment.SetEnvironmentVariable("DALVONIA_CLOUD_DIR", m_sTempCloud);
             return Path.Combine(sPc, "files", "C");
         }
@@ -224,17 +248,37 @@ namespace Dalvonia.Tests
             ui.Post(() => oGoogle.CancelButton.PerformClick());
             AssertIdleSignIn();
 
-            Click("btnFacebook");
-            FacebookLogin oFacebook = null;
-            ui.WaitFor(() => (oFacebook = Application.OpenForms.OfType<FacebookLogin>().FirstOrDefault(f => f.Visible)) != null, "the Facebook dialog");
-            ui.Post(() =>
-            {
-                oFacebook.Controls.OfType<TextBox>().First().Text = "fb-1001";
-                oFacebook.AcceptButton.PerformClick();
-            });
+            SocialSignIn<FacebookLogin>("btnFacebook", "fb-1001");
             WaitPage("PageBrowse");
             Assert.Equal("FB-LAPTOP", ui.Run(() => F<ComboBox>("MachinesCBox").Text));
             Assert.Equal(new[] { "C" }, Texts());
+        }
+
+        [Fact]
+        public void RetryOfAFailedSocialSignInAsksForTheSameUserId()
+        {
+            TempCloud();
+            Open();
+            SignIn("t@x.example");
+            WaitPage("PageBrowse");
+            Click("btnSignInDiff");
+            AssertIdleSignIn();
+            SocialSignIn<FacebookLogin>("btnFacebook", "fb-9");
+            Assert.Equal(S("RESTORE_ERR_FAILED_CONNECTION"), ui.Answer(DialogResult.Retry));
+            Assert.Equal(S("RESTORE_ERR_FAILED_CONNECTION"), ui.Answer(DialogResult.Cancel));
+            AssertIdleSignIn();
+        }
+
+        [Fact]
+        public void ASocialDialogLeftWithoutAnIdStartsNoSignIn()
+        {
+            SignInDemo();
+            Click("btnSignInDiff");
+            AssertIdleSignIn();
+            Thread oLookup = ui.Run(() => F<Thread>("_ServerURLThread"));
+            SocialSignIn<GoogleLogin>("btnGoogleSignin", "");
+            AssertIdleSignIn();
+            Assert.Same(oLookup, ui.Run(() => F<Thread>("_ServerURLThread")));
         }
 
         [Fact]
@@ -247,6 +291,22 @@ namespace Dalvonia.Tests
             Assert.Equal(S("ID_LATER"), ui.Run(() => F<Button>("btnAuthBack").Text));
             Click("btnAuthBack");
             WaitClosed();
+        }
+
+        [Fact]
+        public void LaterIsBackAgainOnceAnAccountListsMachines()
+        {
+            Open();
+            SignIn("nomachines@dalvonia.example");
+            Assert.Equal(S("ERR_NO_MACHINES"), ui.Answer(DialogResult.OK));
+            AssertIdleSignIn();
+            SignIn(DEMO);
+            WaitPage("PageBrowse");
+            Click("btnSignInDiff");
+            AssertIdleSignIn();
+            Assert.Equal(new[] { S("BTN_BACK"), S("BTN_BACK") }, ui.Run(() => new[] { F<Button>("btnAuthBack").Text, F<ToolTip>("RestoreTip").GetToolTip(F<Button>("btnAuthBack")) }));
+            Click("btnAuthBack");
+            WaitPage("PageBrowse");
         }
 
         [Fact]
@@ -282,6 +342,16 @@ namespace Dalvonia.Tests
             WaitPage("PageAuth");
             Click("btnAuthBack");
             WaitPage("PageResType");
+        }
+
+        [Fact]
+        public void RefreshBeforeAnySignInLeavesTheBrowsePageUsable()
+        {
+            Open();
+            Click("btnAuthBack");
+            WaitPage("PageBrowse");
+            Click("btnRefresh");
+            Assert.True(ui.Run(() => F<Button>("btnRestoreViewNext").Enabled && F<ComboBox>("MachinesCBox").Enabled && F<Button>("btnSignInDiff").Enabled));
         }
 
         [Fact]
@@ -396,14 +466,27 @@ namespace Dalvonia.Tests
             Assert.Equal("2", ui.Run(() => F<string>("NextMarker")));
             foreach (int nCount in new[] { 4, 5 })
             {
-                // the last item is the first one below the visible area
-                ui.Run(() => List.ClientSize = new Size(List.ClientSize.Width, List.Items[List.Items.Count - 1].Bounds.Bottom));
-                Raise(List, "OnScroll", new ScrollEventArgs(ScrollEventType.EndScroll, 0));
+                ScrollToTheEnd();
                 ui.WaitFor(() => List.Items.Count == nCount && Idle() && !F<bool>("wait"), nCount + " items");
             }
             Assert.Equal("", ui.Run(() => F<string>("NextMarker")));
             object oCached = ui.Run(() => F<Hashtable>("_BrowserCache")[Platform.ComputeHashEx("C/Users/Ann")]);
             Assert.Equal(5, ((ArrayList)oCached.GetType().GetField("files").GetValue(oCached)).Count);
+        }
+
+        [Fact]
+        public void AFolderShownFromTheCacheNeverPagesAnother()
+        {
+            Environment.SetEnvironmentVariable("DALVONIA_PAGE_SIZE", "2");
+            SignInDemo(true);
+            OpenFolder("C");
+            OpenFolder("Users");
+            OpenFolder("Ann");
+            ui.Post(() => F<Panel>("panelNavServer").Controls.OfType<Button>().First(b => b.Text == "Users").PerformClick());
+            WaitPage("PageBrowse");
+            ScrollToTheEnd();
+            WaitPage("PageBrowse");
+            Assert.Equal(new[] { "Ann" }, Texts());
         }
 
         [Fact]
@@ -414,10 +497,9 @@ namespace Dalvonia.Tests
             SignIn("t@x.example");
             WaitPage("PageBrowse");
             OpenFolder("C");
-            OpenFolder("Data");
+            // the folder asked for, not the one on screen
             Directory.Delete(Path.Combine(sC, "Data"), true);
-            Click("btnRefresh");
-            Assert.Equal(S("RESTORE_ERR_FAILED_CONNECTION"), ui.Answer(DialogResult.Retry));
+            OpenFolder("Data");
             Directory.CreateDirectory(Path.Combine(sC, "Data"));
             File.WriteAllText(Path.Combine(sC, "Data", "new.txt"), "n");
             Assert.Equal(S("RESTORE_ERR_FAILED_CONNECTION"), ui.Answer(DialogResult.Retry));
@@ -495,6 +577,12 @@ namespace Dalvonia.Tests
             ui.WaitFor(() => F<ComboBox>("MachinesCBox").Items.Count == 1 && F<object>("_CurrentPage").ToString() == "PageBrowse" && Idle() && List.Items.Count > 0, "the SQL machines");
             Assert.Equal("OFFICE-PC", ui.Run(() => F<ComboBox>("MachinesCBox").Text));
             Assert.Equal(new[] { "C", S("COLD_STORAGE") }, Texts());
+
+            // "files" lists every machine of the account again
+            Click("btnBrowserClose");
+            WaitPage("PageResType");
+            Click("btnResTypeFiles");
+            ui.WaitFor(() => F<ComboBox>("MachinesCBox").Items.Count == 2 && Idle(), "the file machines");
 
             // its errors read as the file chain's
             Click("btnBrowserClose");

@@ -26,7 +26,7 @@ namespace Dalvonia
             SetBrowserIdleState();
             if (DialogResult.Retry == GHelper.GMessageBox(GHelper.GetResourceString("RESTORE_ERR_FAILED_CONNECTION", true), GHelper.GetResourceString("APP_TITLE", true), MessageBoxButtons.RetryCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1))
             {
-                FetchViewFiles(_sCurrentParentPath, _bIsColdStorageCurrentPath);
+                FetchViewFiles(_sLastRequestedPath, _bIsColdStorageLastRequested);
             }
             else
             {
@@ -82,6 +82,8 @@ namespace Dalvonia
                         CacheItems Citem = (CacheItems)_BrowserCache[dwHash];
                         if (Citem != null)
                         {
+                                // a folder shown from the cache continues no paged listing
+                                NextMarker = "";
                                 PopulateFilesListView(Citem.files, PathtoBrowse, bIsColdStorage);
                         }
                     }
@@ -160,6 +162,8 @@ namespace Dalvonia
             // not queued.
             if (_FetchFilesthread == null || _FetchFilesthread.IsAlive == false)
             {
+                _sLastRequestedPath = PathtoBrowse;
+                _bIsColdStorageLastRequested = bIsColdStorage;
 
                 _FetchFilesthread = new Thread(() => ThreadGetFiles(PathtoBrowse, bForceRefresh, bIsColdStorage));
                 _FetchFilesthread.Name = "GetFiles";

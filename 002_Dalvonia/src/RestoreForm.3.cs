@@ -55,6 +55,9 @@ namespace Dalvonia
         int sortColumn;
         string _sCurrentParentPath = "";
         bool _bIsColdStorageCurrentPath;
+        // the folder and storage kind of the last listing asked for; Retry asks for them again
+        string _sLastRequestedPath = "";
+        bool _bIsColdStorageLastRequested;
         // the folder shown, '/'-separated; makeNavButtons turns it into buttons
         string txtPath = "";
         Pages _CurrentPage;
@@ -256,6 +259,9 @@ namespace Dalvonia
 
         private void btnRefresh_Click(object sender, EventArgs e)
         {
+            // nothing to list before a machine is chosen
+            if (_CurrentMachine == null)
+                return;
             FetchViewFiles(_sCurrentParentPath, _bIsColdStorageCurrentPath, true);
         }
 
@@ -292,9 +298,12 @@ namespace Dalvonia
 
         private void btnResTypeFiles_Click(object sender, EventArgs e)
         {
-            // signed in once a machine list has arrived
+            // signed in once a machine list has arrived; the file side lists its machines again
             if (_machinesList.Count > 0)
+            {
                 GotoPage(Pages.PageBrowse);
+                this.GetMachines();
+            }
             else
                 GotoPage(Pages.PageAuth);
         }

@@ -85,8 +85,8 @@ namespace Dalvonia
 
             FacebookLogin fbLogin = new FacebookLogin();
             DialogResult loggedin = fbLogin.ShowDialog();
-            // Any dialog result except Cancel continues the sign-in, so a dialog closed with OK
-            // but a failing ExitCode still reaches GetServerURL.
+            // Any dialog result except Cancel is looked at: only a successful ExitCode starts the
+            // sign-in, a failing one returns the page to idle.
             if (loggedin != DialogResult.Cancel)
             {
                 if (fbLogin.ExitCode == DalvoniaSharedLib.DalvoniaErrorCodes.Success)
@@ -94,13 +94,12 @@ namespace Dalvonia
                     _UserInfo.Clear();
                     _UserInfo.UserName = fbLogin.UserID;
                     // Social sign-in stores the provider user id as both user name and password.
-                    // On a non-success exit code the previous _UserInfo is left as it was, yet the
-                    // server lookup still starts with it.
                     _UserInfo.Password = fbLogin.UserID;
+                    SetAuthWorkingState();
+                    this.GetServerURL();
                 }
-
-                SetAuthWorkingState();
-                this.GetServerURL();
+                else
+                    SetAuthIdleState();
             }
             else
                 SetAuthIdleState();
@@ -120,12 +119,13 @@ namespace Dalvonia
                     _UserInfo.Clear();
                     _UserInfo.UserName = gLogin.UserID;
                     // Same rule as the Facebook path: the provider user id fills both credential
-                    // fields, and a failed ExitCode keeps whatever _UserInfo already held.
+                    // fields, and a failed ExitCode returns the page to idle.
                     _UserInfo.Password = gLogin.UserID;
+                    SetAuthWorkingState();
+                    this.GetServerURL();
                 }
-
-                SetAuthWorkingState();
-                this.GetServerURL();
+                else
+                    SetAuthIdleState();
             }
             else
                 SetAuthIdleState();
@@ -294,7 +294,7 @@ namespace Dalvonia
         private void btnAuthBack_Click(object sender, EventArgs e)
         {
             // Tag 0 means the button acts as Back and 1 means Cancel. UpdateMachines sets it to 1
-            // when the account has no machines.
+            // when the account has no machines, and back to 0 when it has some.
             if ((int)btnAuthBack.Tag == 0) // back
             {
                 // With database backup enabled, the wizard opened on the restore-type page, so
@@ -750,6 +750,10 @@ namespace Dalvonia
                   MessageBoxDefaultButton.Button1);
                 return;
             }
+            btnAuthBack.Image = GHelper.GetResourceImage("IMG_BACK", this);
+            btnAuthBack.Text = GHelper.GetResourceString("BTN_BACK", true);
+            RestoreTip.SetToolTip(btnAuthBack, GHelper.GetResourceString("BTN_BACK", true));
+            btnAuthBack.Tag = 0;
             // The handler is detached while the data source and members are set, so binding does
             // not fire selection changes on a half-built list.
             MachinesCBox.SelectedValueChanged -= MachineSelectionChanged;
@@ -797,6 +801,7 @@ namespace Dalvonia
             SetBrowserIdleState();
             // Restores the credentials saved at the last successful machine selection. Before the
             // first one there is no snapshot, and _UserInfo is kept.
+            UserInfo oFailedUserInfo = _UserInfo;
             if (_OriginalUserInfo != null)
                 _UserInfo = new UserInfo(_OriginalUserInfo);
             switch (code)
@@ -852,7 +857,8 @@ namespace Dalvonia
 
                 default:
                     // Retry repeats the step that failed: the machine list when on the browse
-                    // page, otherwise the whole sign-in starting with the server URL.
+                    // page, otherwise the whole sign-in starting with the server URL, a social
+                    // one with the same user id.
                     if (System.Windows.Forms.DialogResult.Retry == GHelper.GMessageBox(
                        GHelper.GetResourceString("RESTORE_ERR_FAILED_CONNECTION", true),
                        GHelper.GetResourceString("APP_TITLE", true),
@@ -860,8 +866,14 @@ namespace Dalvonia
                     {
                         if (_CurrentPage == Pages.PageBrowse)
                             this.GetMachines();
-                        else
+                        else if (oFailedUserInfo.IsManualLogin)
                             this.AuthenticateUser();
+                        else
+                        {
+                            _UserInfo = oFailedUserInfo;
+                            SetAuthWorkingState();
+                            this.GetServerURL();
+                        }
                     }
                     else
                     {
