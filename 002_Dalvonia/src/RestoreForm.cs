@@ -799,9 +799,10 @@ namespace Dalvonia
         void ListMachinesErrorHandler(DalvoniaSharedLib.DalvoniaErrorCodes code)
         {
             SetBrowserIdleState();
+            // the credentials that failed, which a Retry of a social sign-in uses again
+            UserInfo oFailedUserInfo = _UserInfo;
             // Restores the credentials saved at the last successful machine selection. Before the
             // first one there is no snapshot, and _UserInfo is kept.
-            UserInfo oFailedUserInfo = _UserInfo;
             if (_OriginalUserInfo != null)
                 _UserInfo = new UserInfo(_OriginalUserInfo);
             switch (code)
