@@ -108,12 +108,19 @@ namespace Dalvonia.Tests
             });
         }
 
-        // opens the provider's dialog and closes it with OK and sUserID
-        void SocialSignIn<T>(string sButton, string sUserID) where T : Form
+        // clicks sButton and waits for the provider's dialog
+        T SocialDialog<T>(string sButton) where T : Form
         {
             Click(sButton);
             T oDialog = null;
             ui.WaitFor(() => (oDialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, sButton);
+            return oDialog;
+        }
+
+        // opens the provider's dialog and closes it with OK and sUserID
+        void SocialSignIn<T>(string sButton, string sUserID) where T : Form
+        {
+            T oDialog = SocialDialog<T>(sButton);
             ui.Post(() =>
             {
                 oDialog.Controls.OfType<TextBox>().First().Text = sUserID;
@@ -242,9 +249,7 @@ namespace Dalvonia.Tests
         public void SocialSignInContinuesWithTheProviderIdAndCancelReturnsToIdle()
         {
             Open();
-            Click("btnGoogleSignin");
-            GoogleLogin oGoogle = null;
-            ui.WaitFor(() => (oGoogle = Application.OpenForms.OfType<GoogleLogin>().FirstOrDefault(f => f.Visible)) != null, "the Google dialog");
+            GoogleLogin oGoogle = SocialDialog<GoogleLogin>("btnGoogleSignin");
             ui.Post(() => oGoogle.CancelButton.PerformClick());
             AssertIdleSignIn();
 
