@@ -477,6 +477,14 @@ namespace Dalvonia.Tests
             Assert.Equal("", ui.Run(() => F<string>("NextMarker")));
             object oCached = ui.Run(() => F<Hashtable>("_BrowserCache")[Platform.ComputeHashEx("C/Users/Ann")]);
             Assert.Equal(5, ((ArrayList)oCached.GetType().GetField("files").GetValue(oCached)).Count);
+
+            // a cold-storage folder goes on in cold storage
+            Environment.SetEnvironmentVariable("DALVONIA_PAGE_SIZE", "1");
+            ui.Post(() => F<Panel>("panelNavServer").Controls.OfType<Button>().First(b => b.Text == "OFFICE-PC").PerformClick());
+            WaitPage("PageBrowse");
+            OpenFolder(S("COLD_STORAGE"));
+            ScrollToTheEnd();
+            ui.WaitFor(() => List.Items.Count == 2 && Idle() && !F<bool>("wait"), "the second cold item");
         }
 
         [Fact]

@@ -343,7 +343,8 @@ namespace Dalvonia.Tests
         public void HandleDeletedItemsRemovesMissingFilesOnUSBDrivesOnly()
         {
             DBVersioningManager m = Open();
-            string sGone = NewFile(Path.Combine("usb", "gone.txt"));
+            // the colon makes the hash reported for the deleted file differ from its key
+            string sGone = NewFile(Path.Combine("usb", "gone:1.txt"));
             string sKept = NewFile(Path.Combine("usb", "kept.txt"));
             string sOutside = NewFile("outside.txt");
             Record(m, sGone);
@@ -361,6 +362,7 @@ namespace Dalvonia.Tests
             List<DeletedFile> lst = m.HandleDeletedItems();
             Assert.Equal(sGone, Assert.Single(lst).sFilePath);
             Assert.Null(Row(m, sGone).m_sItemFullPath);
+            Assert.False(m.IsBackedup(sGone));
             Assert.Equal(sOutside, Row(m, sOutside).m_sItemFullPath);
             Assert.Equal(sKept, Row(m, sKept).m_sItemFullPath);
             Assert.Empty(m.HandleDeletedItems());

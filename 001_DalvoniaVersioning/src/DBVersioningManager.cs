@@ -470,8 +470,10 @@ namespace Dalvonia.Versioning
         {
             try
             {
-                // the completion event is set by the previous job: a new job starts unfinished
+                // the events are set by the previous job or stop: a new job starts unfinished and
+                // unstopped
                 m_evtProcessingCompleted.Reset();
+                m_evtStopRequested.Reset();
                 // Every call creates a new worker. A worker started earlier is not awaited or
                 // stopped.
                 BackgroundSerializeDeserialize = new System.ComponentModel.BackgroundWorker();
@@ -496,8 +498,10 @@ namespace Dalvonia.Versioning
         {
             try
             {
-                // the completion event is set by the previous job: a new job starts unfinished
+                // the events are set by the previous job or stop: a new job starts unfinished and
+                // unstopped
                 m_evtProcessingCompleted.Reset();
+                m_evtStopRequested.Reset();
                 BackgroundSerializeDeserialize = new System.ComponentModel.BackgroundWorker();
                 BackgroundSerializeDeserialize.DoWork -= OnVersioningProcessor_DoWork;
                 BackgroundSerializeDeserialize.DoWork += OnVersioningProcessor_DoWork;
@@ -527,7 +531,8 @@ namespace Dalvonia.Versioning
                     // If the column is missing, the SELECT throws and the method returns false.
                     // Any other error also returns false, which leads CheckTable to try to add the
                     // column.
-                    using (SQLiteDataReader reader = new SQLiteCommand(string.Format("select {0} from {1}", columnName, tableName), m_dbConn).ExecuteReader())
+                    using (SQLiteCommand command = new SQLiteCommand(string.Format("select {0} from {1}", columnName, tableName), m_dbConn))
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         reader.Read();
                     }
@@ -878,7 +883,8 @@ namespace Dalvonia.Versioning
             var cmdText = String.Format("SELECT * FROM {0} where hash = \"{1}\";", s_sSnapshotTableName, key);
             lock (_dbConnLock)
                  {
-                    SQLiteDataReader reader = new SQLiteCommand(cmdText, m_dbConn).ExecuteReader();
+                    using (SQLiteCommand command = new SQLiteCommand(cmdText, m_dbConn))
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                      // When no row matches, vi stays a fresh VersioningInfoEx and the method still
                      // returns 0. Callers detect the missing row through an empty path or a
                      // MinValue date.
@@ -1008,11 +1014,12 @@ namespace Dalvonia.Versioning
                     catch (Exception ex){ CoreStaticMembers.ologger.LogException("Exception processing deleted item: " + currHash , ex); }
                 }
 
-                // remove all the deleted items from the list to prevent multiple deleted flag
+                // remove all the deleted items from the list to prevent multiple deleted flag; both
+                // are keyed by the hash of the path itself, not by the reported hash
                 foreach (DeletedFile currDelItem in listDeleted)
                 {
-                    lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(Convert.ToUInt64(currDelItem.sPathHash)); }
-                    lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(Convert.ToUInt64(currDelItem.sPathHash)); }
+                    lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(Platform.ComputeHashEx(currDelItem.sFilePath)); }
+                    lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(Platform.ComputeHashEx(currDelItem.sFilePath)); }
                 }
 
                 return listDeleted;
@@ -1878,28 +1885,30 @@ namespace Dalvonia.Versioning
 
             try
             {
-                SQLiteConnection s_connection = new SQLiteConnection(connectionStringBuilder.ConnectionString);
-                SQLiteCommand command = new SQLiteCommand(s_connection);
-                StringBuilder sb = new StringBuilder();
-                int index = 0;
-
-                foreach (String p in files)
+                using (SQLiteConnection s_connection = new SQLiteConnection(connectionStringBuilder.ConnectionString))
+                using (SQLiteCommand command = new SQLiteCommand(s_connection))
                 {
-                    // Each path gets its own parameter. Three files give "@p0, @p1, @p2, ", and
-                    // the trailing ", " is trimmed below.
-                    string paramName = "@p" + index++;
-                    sb = sb.Append(paramName + ", ");
-                    command.Parameters.AddWithValue(paramName, p);
+                    StringBuilder sb = new StringBuilder();
+                    int index = 0;
+
+                    foreach (String p in files)
+                    {
+                        // Each path gets its own parameter. Three files give "@p0, @p1, @p2, ", and
+                        // the trailing ", " is trimmed below.
+                        string paramName = "@p" + index++;
+                        sb = sb.Append(paramName + ", ");
+                        command.Parameters.AddWithValue(paramName, p);
+                    }
+                    var sItemPaths = sb.ToString().TrimEnd(',', ' ');
+
+                    s_connection.Open();
+
+                    // Only the placeholder names go into the SQL text, and the paths are bound as
+                    // values. Rows are matched by exact ItemPath, not by hash, and the memory cache is
+                    // not touched.
+                    command.CommandText = String.Format("DELETE FROM {0} where ItemPath in ({1});", s_sSnapshotTableName, sItemPaths);
+                    command.ExecuteNonQuery();
                 }
-                var sItemPaths = sb.ToString().TrimEnd(',', ' ');
-
-                s_connection.Open();
-
-                // Only the placeholder names go into the SQL text, and the paths are bound as
-                // values. Rows are matched by exact ItemPath, not by hash, and the memory cache is
-                // not touched.
-                command.CommandText = String.Format("DELETE FROM {0} where ItemPath in ({1});", s_sSnapshotTableName, sItemPaths);
-                command.ExecuteNonQuery();
             }
             catch (SQLiteException ex)
             {

@@ -324,9 +324,9 @@ namespace Dalvonia
             while (sepIndex == 0);
 
             string localPath = string.Empty;
-            // With no separator left, a segment longer than 3 characters cannot be a bare drive
+            // With no separator left, a segment longer than 1 character cannot be a bare drive
             // name such as "C", so it is rejected.
-            if (sepIndex == -1 && LocalPath.Length > 3)
+            if (sepIndex == -1 && LocalPath.Length > 1)
             {
                 CoreStaticMembers.ologger.LogToFile("Invalid path specified for file" + RemotePath, LogActionStatus.Failed, LogActionType.Restore);
                 return string.Empty;
@@ -654,9 +654,9 @@ namespace Dalvonia
                             {
                                 SetBrowserWorkingState();
                                 browserManager.NextMarker = NextMarker;
-                                // This reload passes false for archive storage and keeps the
+                                // This reload keeps the folder's storage, archive or not, and the
                                 // default forced refresh, so the cache is skipped.
-                                FetchViewFiles(VisitedDirs[CurrentIndex].ToString(), false);
+                                FetchViewFiles(VisitedDirs[CurrentIndex].ToString(), _bIsColdStorageCurrentPath);
                             }
                         }
                         else
@@ -803,7 +803,7 @@ namespace Dalvonia
                             // The versions column is taken to be the rightmost column, starting
                             // Columns[3].Width before the item's right edge.
                             int subitemleft = item.Bounds.Right - myListView1.Columns[3].Width;
-                            if (e.X < (subitemleft + myListView1.Columns[0].Width) && e.X > subitemleft && item.IsFolder == false)
+                            if (e.X < (subitemleft + myListView1.Columns[3].Width) && e.X > subitemleft && item.IsFolder == false)
                             {
                                 cursorchangeflag = true;
                                 Cursor = Cursors.Hand;

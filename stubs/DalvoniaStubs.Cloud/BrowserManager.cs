@@ -41,17 +41,16 @@ namespace QuavaNix.BrowserManage
         }
 
         // Lists the folder sPath ("" = root) of machine oUserInfo.GUID, one page from NextMarker
-        // on. Mobile machines have no Users folders, so their folders get no special flags.
-        // Whether the listing is cold storage follows from sPath itself.
+        // on, from the storage bIsColdStorage names. Mobile machines have no Users folders, so
+        // their folders get no special flags.
         public void GetFilesToView(UserInfo oUserInfo, string sPath, bool bIsColdStorage, bool bIsMobile, bool bIsAndroid)
         {
             string sMarker = NextMarker;
             NextMarker = "";
             ArrayList files = new ArrayList();
             string sNextMarker = "";
-            bool bIsColdListing = false;
-            CloudFolder.Answer(() => CloudFolder.ListFiles(oUserInfo, sPath, !bIsMobile && !bIsAndroid, sMarker, files, out sNextMarker, out bIsColdListing),
-                () => eventFilesListed?.Invoke(files, sPath, bIsColdListing, sNextMarker, !string.IsNullOrEmpty(sMarker)), eventListFilesError);
+            CloudFolder.Answer(() => CloudFolder.ListFiles(oUserInfo, sPath, bIsColdStorage, !bIsMobile && !bIsAndroid, sMarker, files, out sNextMarker),
+                () => eventFilesListed?.Invoke(files, sPath, bIsColdStorage, sNextMarker, !string.IsNullOrEmpty(sMarker)), eventListFilesError);
         }
     }
 }

@@ -150,12 +150,13 @@ namespace QuavaNix.BrowserManage
             return DalvoniaErrorCodes.Success;
         }
 
-        // One page of the folder sPath of machine oUserInfo.GUID, from entry sMarker on. Names
-        // ending in .deleted are deleted entries, and so is everything below a deleted folder.
-        internal static DalvoniaErrorCodes ListFiles(UserInfo oUserInfo, string sPath, bool bUserSpecialFolders, string sMarker, ArrayList files, out string sNextMarker, out bool bIsColdStorage)
+        // One page of the folder sPath of machine oUserInfo.GUID, from entry sMarker on, in the
+        // storage asked for: cold storage holds the folders below the top "Cold Storage", the
+        // normal storage the root and the rest. Names ending in .deleted are deleted entries, and
+        // so is everything below a deleted folder.
+        internal static DalvoniaErrorCodes ListFiles(UserInfo oUserInfo, string sPath, bool bIsColdStorage, bool bUserSpecialFolders, string sMarker, ArrayList files, out string sNextMarker)
         {
             sNextMarker = "";
-            bIsColdStorage = false;
             string sAccountDir;
             PlanInfo oPlanInfo;
             bool bShowMachines;
@@ -181,7 +182,8 @@ namespace QuavaNix.BrowserManage
                 else
                     return DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
             }
-            bIsColdStorage = sSegments.Length > 0 && sSegments[0] == COLD_STORAGE;
+            if (bIsColdStorage != (sSegments.Length > 0 && sSegments[0] == COLD_STORAGE))
+                return DalvoniaErrorCodes.COM_ERROR_SERVERCON_FAILED;
             bool bInUserFolder = sSegments.Length >= 2 && sSegments[sSegments.Length - 2] == "Users";
 
             // folders first, then by name
