@@ -1018,8 +1018,9 @@ namespace Dalvonia.Versioning
                 // are keyed by the hash of the path itself, not by the reported hash
                 foreach (DeletedFile currDelItem in listDeleted)
                 {
-                    lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(Platform.ComputeHashEx(currDelItem.sFilePath)); }
-                    lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(Platform.ComputeHashEx(currDelItem.sFilePath)); }
+                    ulong ullKey = Platform.ComputeHashEx(currDelItem.sFilePath);
+                    lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(ullKey); }
+                    lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(ullKey); }
                 }
 
                 return listDeleted;
