@@ -145,7 +145,7 @@ namespace Dalvonia.Versioning
             // The same 64-bit path hash is the key of the memory cache and of the table. In the
             // table it is stored as its decimal text in the TEXT primary key.
             ulong ullHash = Platform.ComputeHashEx(sFullItemPath);
-            VersioningInfo versioning_info = new VersioningInfo();
+            VersioningInfo versioning_info;
           
             // 17-04-2014 >> to judge if an item exist or not in the dictionary, while being backed up in the current session
             if (m_dicCachedDBRecords.TryGetValue(ullHash, out versioning_info))
@@ -303,7 +303,7 @@ namespace Dalvonia.Versioning
         public override bool IsBackedup(string sFullItemPath)
         {
             ulong ullHash = Platform.ComputeHashEx(sFullItemPath);
-            VersioningInfo oversioning_info = new VersioningInfo();
+            VersioningInfo oversioning_info;
 
             CoreStaticMembers.ologger.LogToFile(String.Format("Checking if file is already backed up: {0} -- Hash: {1}", sFullItemPath, ullHash));
 
@@ -348,7 +348,7 @@ namespace Dalvonia.Versioning
                 catch (Exception){}
             }
 
-            VersioningInfo versioning_info = new VersioningInfo();
+            VersioningInfo versioning_info;
             if (m_dicCachedDBRecords.TryGetValue(ullHash, out versioning_info))
             {
                 // we now check the modification date, and we write off a directory size check
@@ -435,7 +435,7 @@ namespace Dalvonia.Versioning
         {
             ulong ullHash = Platform.ComputeHashEx(fi.FullName);
 
-            VersioningInfo versioning_info = new VersioningInfo();
+            VersioningInfo versioning_info;
             // Same test as the single-path overload, but without overlays or manual-watch checks,
             // for the pre-backup scan.
             if (m_dicCachedDBRecords.TryGetValue(ullHash, out versioning_info))
@@ -555,8 +555,7 @@ namespace Dalvonia.Versioning
                 {
                     DbCommand command = new SQLiteCommand(m_dbConn);
                     // Rows that already exist get the text '0' in the new column.
-                    string cmd = string.Format("ALTER TABLE {0} ADD COLUMN {1} TEXT DEFAULT '0';", tableName, columnName);
-                    command.CommandText = cmd;
+                    command.CommandText = string.Format("ALTER TABLE {0} ADD COLUMN {1} TEXT DEFAULT '0';", tableName, columnName);
                     command.ExecuteNonQuery();
                 }
 
@@ -599,8 +598,7 @@ namespace Dalvonia.Versioning
                     // The INSERT in AddItem relies on this column order. moddate and backupdate
                     // are TEXT holding file-time numbers, which the readers parse with
                     // Convert.ToInt64.
-                    string cmd = string.Format(s_sCreateSnapshotTable, sTableName);
-                    command.CommandText = cmd;
+                    command.CommandText = string.Format(s_sCreateSnapshotTable, sTableName);
                     command.ExecuteNonQuery();
                 }
 
@@ -849,23 +847,23 @@ namespace Dalvonia.Versioning
         public override List<DeletedFile> GetDeletedItems()
         {
             List<DeletedFile> lsDel = new List<DeletedFile>();
-            VersioningInfoEx oBackZupItem = new VersioningInfoEx();
+            VersioningInfoEx oBackupItem;
 
             foreach (ulong currHash in m_dicBackedUpSnapshotPrev)
             {
                 try
                 {
                     // get back up info
-                    GetBackupItemByKey(currHash, out oBackZupItem);
+                    GetBackupItemByKey(currHash, out oBackupItem);
 
                     // Entries with no matching row, or with no readable date, are left out of the
                     // list rather than reported as deleted.
-                    if (!String.IsNullOrEmpty(oBackZupItem.m_sItemFullPath) && oBackZupItem.m_ModDate != DateTime.MinValue)
+                    if (!String.IsNullOrEmpty(oBackupItem.m_sItemFullPath) && oBackupItem.m_ModDate != DateTime.MinValue)
                     {
-                        DeletedFile del_file2 = new DeletedFile(oBackZupItem.m_sItemFullPath, currHash.ToString(),
-                                         oBackZupItem.m_llSize, oBackZupItem.m_llSize, String.Empty, 0,
-                                         oBackZupItem.m_ModDate.ToFileTimeUtc(), oBackZupItem.m_flags);                                              
-                        lsDel.Add(del_file2);
+                        DeletedFile del_file = new DeletedFile(oBackupItem.m_sItemFullPath, currHash.ToString(),
+                                         oBackupItem.m_llSize, oBackupItem.m_llSize, String.Empty, 0,
+                                         oBackupItem.m_ModDate.ToFileTimeUtc(), oBackupItem.m_flags);                                              
+                        lsDel.Add(del_file);
                     }
                     
                 }
@@ -952,7 +950,7 @@ namespace Dalvonia.Versioning
             {
                 CoreStaticMembers.ologger.LogToFile("Init delete list");
                 List<DeletedFile> listDeleted = new List<DeletedFile>();
-                VersioningInfoEx currBackupItem = new VersioningInfoEx();
+                VersioningInfoEx currBackupItem;
                 CoreStaticMembers.ologger.LogToFile("Iterate prev snapshot");
                 foreach (ulong currHash in m_dicBackedUpSnapshotPrev)
                 {                                        
@@ -1004,9 +1002,9 @@ namespace Dalvonia.Versioning
                                 if (res > 0)
                                 {
                                     // The hash sent with the deleted file is computed from the
-                                    // path after FixNetworkPathPath. It can therefore differ from
+                                    // path after FixNetworkPath. It can therefore differ from
                                     // the table key currHash.
-                                    listDeleted.Add(new DeletedFile(currBackupItem.m_sItemFullPath, Platform.ComputeHashEx(FixNetworkPathPath(currBackupItem.m_sItemFullPath)).ToString(), currBackupItem.m_llSize, currBackupItem.m_llSize, String.Empty, 0, currBackupItem.m_ModDate.ToFileTimeUtc(), currBackupItem.m_flags));                                                                        
+                                    listDeleted.Add(new DeletedFile(currBackupItem.m_sItemFullPath, Platform.ComputeHashEx(FixNetworkPath(currBackupItem.m_sItemFullPath)).ToString(), currBackupItem.m_llSize, currBackupItem.m_llSize, String.Empty, 0, currBackupItem.m_ModDate.ToFileTimeUtc(), currBackupItem.m_flags));                                                                        
                                 }
                             }
                         }
@@ -1128,7 +1126,7 @@ namespace Dalvonia.Versioning
             ulong old_key = Platform.ComputeHashEx(sOldPath);
             ulong new_key = Platform.ComputeHashEx(sNewPath);
 
-            VersioningInfo old_val1 = new VersioningInfo();
+            VersioningInfo old_val1;
             if (m_dicCachedDBRecords.TryGetValue(old_key, out old_val1))
             {
                 // backed up file or folder rename
@@ -1218,16 +1216,16 @@ namespace Dalvonia.Versioning
                     hashId.ParameterName = "@hash";
                     command.Parameters.Add(hashId);
 
-                    foreach (ulong path in ids)
+                    foreach (ulong ullHash in ids)
                     {
-                        hashId.Value = path.ToString();
+                        hashId.Value = ullHash.ToString();
 
                         command.ExecuteNonQuery();
 
                         // The cache and the snapshot set are cleared for every id, whether or not
                         // a row was deleted.
-                        lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(path); }
-                        lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(path); }
+                        lock (m_dicCachedDBRecords) { m_dicCachedDBRecords.Remove(ullHash); }
+                        lock (m_dicBackedUpSnapshotPrev) { m_dicBackedUpSnapshotPrev.Remove(ullHash); }
                     }
                 }
                 // The batch below commits with END only when every delete ran. If a delete throws,
@@ -1449,7 +1447,7 @@ namespace Dalvonia.Versioning
             DeletedFile del_file = new DeletedFile();
 
             ulong ullHash = Platform.ComputeHashEx(sPath);
-            VersioningInfo versioning_info = new VersioningInfo();
+            VersioningInfo versioning_info;
             // improving performance intially all the items are loaded into the memory
             // but if for some reason the system has been restarted for a disk has been attached
             // the inmemory dictionary only has the items at the moment the system is restarted
@@ -1475,7 +1473,7 @@ namespace Dalvonia.Versioning
 
                         // As in HandleDeletedItems, the reported hash comes from the normalized
                         // path, while the table and cache key is ullHash.
-                        del_file.sPathHash = Platform.ComputeHashEx(FixNetworkPathPath(sPath)).ToString();
+                        del_file.sPathHash = Platform.ComputeHashEx(FixNetworkPath(sPath)).ToString();
                         del_file.sFilePath = ullHash.ToString();
                         del_file.lFileCost = 0;
                         del_file.lCompressedSize = versioning_info.m_llSize;
@@ -1575,7 +1573,7 @@ namespace Dalvonia.Versioning
             DeletedFile del_file = new DeletedFile();
 
             ulong ullHash = Platform.ComputeHashEx(sPath);
-            VersioningInfo versioning_info = new VersioningInfo();
+            VersioningInfo versioning_info;
             // improving performance intially all the items are loaded into the memory
             // but if for some reason the system has been restarted for a disk has been attached
             // the inmemory dictionary only has the items at the moment the system is restarted
@@ -1605,7 +1603,7 @@ namespace Dalvonia.Versioning
                             command.ExecuteNonQuery();                            
                         }
 
-                        del_file.sPathHash = Platform.ComputeHashEx(FixNetworkPathPath(sPath)).ToString();
+                        del_file.sPathHash = Platform.ComputeHashEx(FixNetworkPath(sPath)).ToString();
                         del_file.sFilePath = ullHash.ToString();
                         del_file.lFileCost = 0;
                         del_file.lCompressedSize = versioning_info.m_llSize;
@@ -1639,7 +1637,7 @@ namespace Dalvonia.Versioning
         }
 
 
-        private string FixNetworkPathPath(string path)
+        private string FixNetworkPath(string path)
         {
             // fix 06-01-2014 | BT restore client, re-serializing deltas for network drives
             return path.Replace("\\\\", "NETWORK/").Replace("//", "NETWORK/").Replace(@"\", "/").Replace(":","");
@@ -1772,7 +1770,6 @@ namespace Dalvonia.Versioning
                 {
                     SQLiteDataReader reader = new SQLiteCommand(String.Format("Select * from {0} where ItemPath LIKE '%.pst'", s_sSnapshotTableName),
                     m_dbConn).ExecuteReader();
-                    pst_ids = new List<ulong>();
 
                     while (reader.Read())
                     {
