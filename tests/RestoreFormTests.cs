@@ -48,8 +48,8 @@ namespace Dalvonia.Tests
         static string S(string sId) => GHelper.GetResourceString(sId, true);
         T F<T>(string sName) => (T)typeof(RestoreForm).GetField(sName, Any).GetValue(form);
         string Page => ui.Run(() => F<object>("_CurrentPage").ToString());
-        MyListView List => F<MyListView>("myListView1");
-        string[] Texts(string sList = "myListView1") => ui.Run(() => F<MyListView>(sList).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+        MyListView List => F<MyListView>("listViewBrowse");
+        string[] Texts(string sList = "listViewBrowse") => ui.Run(() => F<MyListView>(sList).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
         ListViewItem Item(string sText) => ui.Run(() => List.Items.Cast<ListViewItem>().First(i => i.Text == sText));
         bool Done(string sThread) => F<Thread>(sThread) == null || !F<Thread>(sThread).IsAlive;
         bool Idle() => !F<Panel>("pnlSettingsLoader").Visible && Done("_FetchFilesthread") && Done("_tsortThread");
@@ -385,12 +385,12 @@ namespace Dalvonia.Tests
             Select(S("IDS_INTERNAL_STORAGE"));
             Click("btnAddItemSelected");
             // a phone's paths are shown as they are
-            ui.WaitFor(() => F<MyListView>("myListView2").Items.Count == 1, "the restore list");
-            Assert.Equal(new[] { "1" }, Texts("myListView2"));
+            ui.WaitFor(() => F<MyListView>("listViewRestore").Items.Count == 1, "the restore list");
+            Assert.Equal(new[] { "1" }, Texts("listViewRestore"));
 
             ui.Run(() => F<ComboBox>("MachinesCBox").SelectedIndex = 1);
             WaitPage("PageBrowse");
-            Assert.Empty(Texts("myListView2"));
+            Assert.Empty(Texts("listViewRestore"));
             Assert.Equal(new[] { "C", S("COLD_STORAGE") }, Texts());
             Assert.Equal(new object[] { Platform.ComputeHashEx("") }, ui.Run(() => F<Hashtable>("_BrowserCache").Keys.Cast<object>().ToArray()));
         }
@@ -532,16 +532,16 @@ namespace Dalvonia.Tests
             Select("C");
             Click("btnAddItemSelected");
             ui.WaitFor(() => F<Button>("btnRemoveItemSelected").Enabled, "Remove enabled");
-            Assert.Equal(new[] { "C:" + Path.DirectorySeparatorChar }, Texts("myListView2"));
+            Assert.Equal(new[] { "C:" + Path.DirectorySeparatorChar }, Texts("listViewRestore"));
 
             Select(S("COLD_STORAGE"));
             Click("btnAddItemSelected");
             Assert.Equal(S("RETORE_JOB_CANNOTBE_MIXED"), ui.Answer(DialogResult.Yes));
-            ui.WaitFor(() => F<MyListView>("myListView2").Items.Count == 1 && F<MyListView>("myListView2").Items[0].Text == "Cold Storage", "the cold-storage item alone");
+            ui.WaitFor(() => F<MyListView>("listViewRestore").Items.Count == 1 && F<MyListView>("listViewRestore").Items[0].Text == "Cold Storage", "the cold-storage item alone");
 
-            ui.Run(() => F<MyListView>("myListView2").Items[0].Selected = true);
+            ui.Run(() => F<MyListView>("listViewRestore").Items[0].Selected = true);
             Click("btnRemoveItemSelected");
-            ui.WaitFor(() => F<MyListView>("myListView2").Items.Count == 0 && !F<Button>("btnRemoveItemSelected").Enabled && F<Label>("lblSelectedNoItems").Visible, "an empty restore list");
+            ui.WaitFor(() => F<MyListView>("listViewRestore").Items.Count == 0 && !F<Button>("btnRemoveItemSelected").Enabled && F<Label>("lblSelectedNoItems").Visible, "an empty restore list");
 
             Raise(form, "lnkSelectAll_LinkClicked", null, null);
             ui.WaitFor(() => List.Items.Cast<ListViewItem>().All(i => i.Checked), "all ticked");

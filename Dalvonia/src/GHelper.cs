@@ -86,11 +86,6 @@ namespace Dalvonia
             }
             return dSize.ToString("0.0", CultureInfo.InvariantCulture) + " " + arrUnits[nUnit];
         }
-
-        public static Font GetFont()
-        {
-            return Control.DefaultFont;
-        }
     }
 
     /// <summary>

@@ -56,11 +56,11 @@ namespace Dalvonia
             this.lblNoItems = new System.Windows.Forms.Label();
             this.pnlSettingsLoader = new System.Windows.Forms.Panel();
             this.ImgLoader = new System.Windows.Forms.PictureBox();
-            this.myListView1 = new DalvoniaListViewLib.MyListView();
+            this.listViewBrowse = new DalvoniaListViewLib.MyListView();
             this.btnAddItemSelected = new System.Windows.Forms.Button();
             this.btnRemoveItemSelected = new System.Windows.Forms.Button();
             this.lblSelectedNoItems = new System.Windows.Forms.Label();
-            this.myListView2 = new DalvoniaListViewLib.MyListView();
+            this.listViewRestore = new DalvoniaListViewLib.MyListView();
             this.lnkSelectAll = new System.Windows.Forms.LinkLabel();
             this.lnkClearAll = new System.Windows.Forms.LinkLabel();
             this.ckbShowDeleted = new System.Windows.Forms.CheckBox();
@@ -227,11 +227,11 @@ namespace Dalvonia
             this.panelBrowse.Controls.Add(this.ImgRightBar);
             this.panelBrowse.Controls.Add(this.pnlSettingsLoader);
             this.panelBrowse.Controls.Add(this.lblNoItems);
-            this.panelBrowse.Controls.Add(this.myListView1);
+            this.panelBrowse.Controls.Add(this.listViewBrowse);
             this.panelBrowse.Controls.Add(this.btnAddItemSelected);
             this.panelBrowse.Controls.Add(this.btnRemoveItemSelected);
             this.panelBrowse.Controls.Add(this.lblSelectedNoItems);
-            this.panelBrowse.Controls.Add(this.myListView2);
+            this.panelBrowse.Controls.Add(this.listViewRestore);
             this.panelBrowse.Controls.Add(this.lnkSelectAll);
             this.panelBrowse.Controls.Add(this.lnkClearAll);
             this.panelBrowse.Controls.Add(this.ckbShowDeleted);
@@ -302,21 +302,21 @@ namespace Dalvonia
             this.lblNoItems.Name = "lblNoItems";
             this.lblNoItems.Visible = false;
             // 
-            // myListView1: the folder being browsed
+            // listViewBrowse: the folder being browsed
             // 
-            this.myListView1.CheckBoxes = true;
-            this.myListView1.FullRowSelect = true;
-            this.myListView1.HideSelection = false;
-            this.myListView1.Location = new System.Drawing.Point(20, 130);
-            this.myListView1.MultiSelect = false;
-            this.myListView1.Name = "myListView1";
-            this.myListView1.Size = new System.Drawing.Size(440, 310);
-            this.myListView1.TabIndex = 0;
-            this.myListView1.View = System.Windows.Forms.View.Details;
-            this.myListView1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.listView1_MouseDoubleClick);
-            this.myListView1.Scroll += new System.Windows.Forms.ScrollEventHandler(this.myListView1_Scroll);
-            this.myListView1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.myListView1_MouseMove);
-            this.myListView1.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.myListView1_ColumnClick);
+            this.listViewBrowse.CheckBoxes = true;
+            this.listViewBrowse.FullRowSelect = true;
+            this.listViewBrowse.HideSelection = false;
+            this.listViewBrowse.Location = new System.Drawing.Point(20, 130);
+            this.listViewBrowse.MultiSelect = false;
+            this.listViewBrowse.Name = "listViewBrowse";
+            this.listViewBrowse.Size = new System.Drawing.Size(440, 310);
+            this.listViewBrowse.TabIndex = 0;
+            this.listViewBrowse.View = System.Windows.Forms.View.Details;
+            this.listViewBrowse.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.listViewBrowse_MouseDoubleClick);
+            this.listViewBrowse.Scroll += new System.Windows.Forms.ScrollEventHandler(this.listViewBrowse_Scroll);
+            this.listViewBrowse.MouseMove += new System.Windows.Forms.MouseEventHandler(this.listViewBrowse_MouseMove);
+            this.listViewBrowse.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.listViewBrowse_ColumnClick);
             // 
             // btnAddItemSelected, btnRemoveItemSelected: between the two lists
             // 
@@ -343,16 +343,16 @@ namespace Dalvonia
             this.lblSelectedNoItems.Name = "lblSelectedNoItems";
             this.lblSelectedNoItems.Visible = false;
             // 
-            // myListView2: the restore list
+            // listViewRestore: the restore list
             // 
-            this.myListView2.FullRowSelect = true;
-            this.myListView2.HideSelection = false;
-            this.myListView2.Location = new System.Drawing.Point(506, 130);
-            this.myListView2.MultiSelect = false;
-            this.myListView2.Name = "myListView2";
-            this.myListView2.Size = new System.Drawing.Size(274, 310);
-            this.myListView2.TabIndex = 3;
-            this.myListView2.View = System.Windows.Forms.View.Details;
+            this.listViewRestore.FullRowSelect = true;
+            this.listViewRestore.HideSelection = false;
+            this.listViewRestore.Location = new System.Drawing.Point(506, 130);
+            this.listViewRestore.MultiSelect = false;
+            this.listViewRestore.Name = "listViewRestore";
+            this.listViewRestore.Size = new System.Drawing.Size(274, 310);
+            this.listViewRestore.TabIndex = 3;
+            this.listViewRestore.View = System.Windows.Forms.View.Details;
             // 
             // lnkSelectAll, lnkClearAll, ckbShowDeleted: under the browse list, Left set in
             // InitializeBrowserViewPanel; the check box has its own row, as it goes to the list's
@@ -475,11 +475,11 @@ namespace Dalvonia
         private System.Windows.Forms.Label lblNoItems;
         private System.Windows.Forms.Panel pnlSettingsLoader;
         private System.Windows.Forms.PictureBox ImgLoader;
-        private DalvoniaListViewLib.MyListView myListView1;
+        private DalvoniaListViewLib.MyListView listViewBrowse;
         private System.Windows.Forms.Button btnAddItemSelected;
         private System.Windows.Forms.Button btnRemoveItemSelected;
         private System.Windows.Forms.Label lblSelectedNoItems;
-        private DalvoniaListViewLib.MyListView myListView2;
+        private DalvoniaListViewLib.MyListView listViewRestore;
         private System.Windows.Forms.LinkLabel lnkSelectAll;
         private System.Windows.Forms.LinkLabel lnkClearAll;
         private System.Windows.Forms.CheckBox ckbShowDeleted;

@@ -68,7 +68,7 @@ namespace Dalvonia
             // Trailing slashes are trimmed before hashing, so "a/b/" and "a/b" hit the same cache
             // entry.
             PathtoBrowse = PathtoBrowse.TrimEnd(pathTrim);
-            ulong dwHash = Dalvonia.Platform.ComputeHashEx(PathtoBrowse);
+            ulong ullHash = Dalvonia.Platform.ComputeHashEx(PathtoBrowse);
             try
             {
                 // If the cache lookup or cast throws, the inner catch falls back to a fresh server
@@ -77,9 +77,9 @@ namespace Dalvonia
                 try
                 {
                     // If this path was already visitisted and the Refresh button was not clicked fetch me the cache version 
-                    if (bForceRefresh == false && _BrowserCache.ContainsKey(dwHash))
+                    if (bForceRefresh == false && _BrowserCache.ContainsKey(ullHash))
                     {
-                        CacheItems Citem = (CacheItems)_BrowserCache[dwHash];
+                        CacheItems Citem = (CacheItems)_BrowserCache[ullHash];
                         if (Citem != null)
                         {
                                 // a folder shown from the cache continues no paged listing
@@ -181,19 +181,19 @@ namespace Dalvonia
         /// </summary>
         private bool IsAnyItemCheckedInView()
         {
-            if (this.myListView2.Items.Count > 0)
+            if (this.listViewRestore.Items.Count > 0)
                 return true;
 
             return false;
         }
         
-        private void listView1_MouseDoubleClick(object sender, MouseEventArgs e)
+        private void listViewBrowse_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             try
             {
-                if (this.myListView1.SelectedItem != null && this.myListView1.SelectedItem.IsFolder)
+                if (this.listViewBrowse.SelectedItem != null && this.listViewBrowse.SelectedItem.IsFolder)
                 {
-                    FetchViewFiles(myListView1.SelectedItem.ItemPath,myListView1.SelectedItem.IsColdStorage);
+                    FetchViewFiles(listViewBrowse.SelectedItem.ItemPath,listViewBrowse.SelectedItem.IsColdStorage);
                 }
             }
             catch (Exception ex)
@@ -208,15 +208,15 @@ namespace Dalvonia
         /// </summary>
         private void btnAddItemSelected_Click(object sender, EventArgs e)
         {
-            if (this.myListView1.SelectedItem != null)
+            if (this.listViewBrowse.SelectedItem != null)
             {
-                if (string.IsNullOrEmpty(myListView1.SelectedItem.ItemPath))
+                if (string.IsNullOrEmpty(listViewBrowse.SelectedItem.ItemPath))
                     return;
 
                 bool deleteListPriorToAdding = false;
-                foreach (MyListViewItem itm in myListView2.Items)
+                foreach (MyListViewItem itm in listViewRestore.Items)
                 {
-                    if(myListView1.SelectedItem.IsColdStorage)
+                    if(listViewBrowse.SelectedItem.IsColdStorage)
                     {
                         if (itm.IsColdStorage)
                             continue;
@@ -245,7 +245,7 @@ namespace Dalvonia
                         return;
                     }
                     else
-                        myListView2.Items.Clear();
+                        listViewRestore.Items.Clear();
                 }
 
                 // This path is computed only for the log line. AddItemstoRestoreList works out the
@@ -265,33 +265,33 @@ namespace Dalvonia
                     (this._CurrentMachine.MachineSubType == MachineSubType.MAC_SUB_TYPE_OF_MOBILE_BASED_MACHINE_YOUR_CONTACTS_I) ||
                     (this._CurrentMachine.MachineSubType == MachineSubType.MAC_SUB_TYPE_OF_MOBILE_BASED_MACHINE_DROPBOX_BASED_MACHINE) ||
                     (this._CurrentMachine.MachineSubType == MachineSubType.MAC_SUB_TYPE_OF_MOBILE_BASED_MACHINE_IIS_LOGS) ||
-                    myListView1.SelectedItem.IsColdStorage)
+                    listViewBrowse.SelectedItem.IsColdStorage)
                 {
-                    pathAdded = PathHelper.TrimLongPathSymbol(PathHelper.GetWindowsLongPathName(myListView1.SelectedItem.ItemPath));
+                    pathAdded = PathHelper.TrimLongPathSymbol(PathHelper.GetWindowsLongPathName(listViewBrowse.SelectedItem.ItemPath));
                 }
                 else
                 {
-                    pathAdded = PathHelper.TrimLongPathSymbol(PathHelper.GetWindowsLongPathName(GetLocalPathFromRemotePath(myListView1.SelectedItem.ItemPath)));
+                    pathAdded = PathHelper.TrimLongPathSymbol(PathHelper.GetWindowsLongPathName(GetLocalPathFromRemotePath(listViewBrowse.SelectedItem.ItemPath)));
                 }
 
                 CoreStaticMembers.ologger.LogToFile("Adding item to restore selecting view: " + pathAdded);
 
                 // BeginUpdate and EndUpdate stop the list from redrawing while the item is added.
-                this.myListView2.BeginUpdate();
-                AddItemstoRestoreList(myListView1.SelectedItem);
-                this.myListView2.EndUpdate();
+                this.listViewRestore.BeginUpdate();
+                AddItemstoRestoreList(listViewBrowse.SelectedItem);
+                this.listViewRestore.EndUpdate();
             }
         }
 
         private void btnRemoveItemSelected_Click(object sender, EventArgs e)
         {
-            if (this.myListView2.SelectedItem != null)
+            if (this.listViewRestore.SelectedItem != null)
             {
-                this.myListView2.Items.RemoveAt(this.myListView2.SelectedItem.Index);
+                this.listViewRestore.Items.RemoveAt(this.listViewRestore.SelectedItem.Index);
             }   
             // Once the list is empty, the Remove button is disabled and the "no items" label is
             // shown again.
-            if (this.myListView2.Items.Count == 0)
+            if (this.listViewRestore.Items.Count == 0)
             {
                 btnRemoveItemSelected.BackColor = ThemeLoader.GetColor(ColorIds.RestoreDisableButtonColor);
                 btnRemoveItemSelected.Enabled = false;
@@ -323,7 +323,6 @@ namespace Dalvonia
             }
             while (sepIndex == 0);
 
-            string localPath = string.Empty;
             // With no separator left, a segment longer than 1 character cannot be a bare drive
             // name such as "C", so it is rejected.
             if (sepIndex == -1 && LocalPath.Length > 1)
@@ -337,19 +336,16 @@ namespace Dalvonia
             {
                 LocalPath = LocalPath.Insert(1, ":");
                 LocalPath = PathHelper.AddBS(LocalPath);
-                localPath = LocalPath;
             }
             else if (sepIndex == 1 || LocalPath.Length == 1)
             {
                 LocalPath = LocalPath.Insert(sepIndex, ":");
-                localPath = LocalPath;
             }
             else
             {
                 LocalPath = LocalPath.Insert(0, @"\\");
-                localPath = LocalPath;
             }
-            return localPath;
+            return LocalPath;
         }
 
         /// <summary>
@@ -493,10 +489,6 @@ namespace Dalvonia
                 {
                     listItem.Text = GHelper.GetResourceString("COLD_STORAGE", true);//"Cold Storage";
                 }
-                else if (file.Name.CompareTo("Cold Storage") == 0)
-                {
-                    listItem.Text = GHelper.GetResourceString("COLD_STORAGE", true);//"Cold Storage";
-                }
                 else if ((this._CurrentMachine.isMobile()) || (this._CurrentMachine.MachineSubType == MachineSubType.MAC_SUB_TYPE_OF_MOBILE_BASED_MACHINE_ANDROID))
                 {
                     // On mobile machines the top-level folders named "1" and "2" are shown as
@@ -557,7 +549,7 @@ namespace Dalvonia
 
         private void ckbShowDeleted_CheckedChanged(object sender, EventArgs e)
         {
-            _bShowDeleted = (ckbShowDeleted.CheckState == CheckState.Checked) ? true : false;
+            _bShowDeleted = ckbShowDeleted.CheckState == CheckState.Checked;
             FetchViewFiles(_sCurrentParentPath, _bIsColdStorageCurrentPath);
         }
                 
@@ -611,7 +603,7 @@ namespace Dalvonia
             }
         }
 
-        private void myListView1_Scroll(object sender, ScrollEventArgs e)
+        private void listViewBrowse_Scroll(object sender, ScrollEventArgs e)
         {
             try
             {
@@ -626,20 +618,18 @@ namespace Dalvonia
                         wait = true;
 
                         // find the index of the last viable item left in the viewing area
-                        int viewheight = myListView1.ClientRectangle.Height;
-                        int viewwidth = myListView1.ClientRectangle.Width;
+                        int viewheight = listViewBrowse.ClientRectangle.Height;
+                        int viewwidth = listViewBrowse.ClientRectangle.Width;
                         int seperatorindex = 0;
-                        string boundingpoint = null;
-                        for (int j = 0; j < myListView1.Items.Count; j++)
+                        for (int j = 0; j < listViewBrowse.Items.Count; j++)
                         {
-                            if (myListView1.Items[j].Bounds.Y + 2 * myListView1.Items[j].Bounds.Height > viewheight)
+                            if (listViewBrowse.Items[j].Bounds.Y + 2 * listViewBrowse.Items[j].Bounds.Height > viewheight)
                             {
-                                if (myListView1.Items[j].Bounds.X + 2 * myListView1.Items[j].Bounds.Width > viewwidth || myListView1.View == View.Details)
+                                if (listViewBrowse.Items[j].Bounds.X + 2 * listViewBrowse.Items[j].Bounds.Width > viewwidth || listViewBrowse.View == View.Details)
                                 {
                                     // Finds the first item that sits past the bottom of the
                                     // visible area.
                                     seperatorindex = j;
-                                    boundingpoint = myListView1.Items[j].Name.ToString();
                                     break;
                                 }
 
@@ -648,7 +638,7 @@ namespace Dalvonia
                         // Another page is requested only when that item is the last one loaded and
                         // NextMarker shows more entries remain. The wait flag stays set until the
                         // load finishes, so repeated scroll events do not start duplicate fetches.
-                        if (seperatorindex == (myListView1.Items.Count - 1))
+                        if (seperatorindex == (listViewBrowse.Items.Count - 1))
                         {
                             if (NextMarker != "")
                             {
@@ -717,7 +707,7 @@ namespace Dalvonia
                 listItem.ForeColor = selectedItem.ForeColor;
                 AddRestoreItem(listItem);
                 // If First File selected enable Remove Button 
-                if (myListView2.Items.Count > 0)
+                if (listViewRestore.Items.Count > 0)
                 {
                     btnRemoveItemSelected.BackColor = ThemeLoader.GetColor(ColorIds.Button_BackgroundColor);
                     btnRemoveItemSelected.Enabled = true;
@@ -735,20 +725,20 @@ namespace Dalvonia
         {
             // ManualCheck is raised around each single change, so a handler for the checked event
             // can tell a bulk change from a user click.
-            for (int itemIndex = 0; itemIndex < myListView1.Items.Count; itemIndex++)
+            for (int itemIndex = 0; itemIndex < listViewBrowse.Items.Count; itemIndex++)
             {
                 ManualCheck = true;
-                myListView1.Items[itemIndex].Checked = true;
+                listViewBrowse.Items[itemIndex].Checked = true;
                 ManualCheck = false;
             }
         }
 
         private void lnkClearAll_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            for (int itemIndex = 0; itemIndex < myListView1.Items.Count; itemIndex++)
+            for (int itemIndex = 0; itemIndex < listViewBrowse.Items.Count; itemIndex++)
             {
                 ManualCheck = true;
-                myListView1.Items[itemIndex].Checked = false;
+                listViewBrowse.Items[itemIndex].Checked = false;
                 ManualCheck = false;
             }
         }
@@ -757,12 +747,12 @@ namespace Dalvonia
         /// Makes the folder name and the versions column act like links. They are underlined with a
         /// hand cursor while the pointer is over them, and the normal style returns when it leaves.
         /// </summary>
-        private void myListView1_MouseMove(object sender, MouseEventArgs e)
+        private void listViewBrowse_MouseMove(object sender, MouseEventArgs e)
         {
             try
             {
                 bool cursorchangeflag = false;
-                foreach (MyListViewItem item in myListView1.Items)
+                foreach (MyListViewItem item in listViewBrowse.Items)
                 {
                     if (item.Bounds.Contains(e.Location))
                     {
@@ -776,7 +766,6 @@ namespace Dalvonia
                             }
                             if (item.IsFolder)
                             {
-                                Font font = GHelper.GetFont();
                                 Font textfont = item.Font;
                                 if (textfont.Underline == true)
                                 {
@@ -784,13 +773,12 @@ namespace Dalvonia
                                 }
                             }
                         }
-                        else if (e.X < item.Bounds.Left + myListView1.Columns[0].Width)
+                        else if (e.X < item.Bounds.Left + listViewBrowse.Columns[0].Width)
                         {
                             if (item.IsFolder)
                             {
                                 cursorchangeflag = true;
                                 Cursor = Cursors.Hand;
-                                Font font = GHelper.GetFont();
                                 Font textfont = item.Font;
                                 if (textfont.Underline == false)
                                 {
@@ -802,12 +790,11 @@ namespace Dalvonia
                         {
                             // The versions column is taken to be the rightmost column, starting
                             // Columns[3].Width before the item's right edge.
-                            int subitemleft = item.Bounds.Right - myListView1.Columns[3].Width;
-                            if (e.X < (subitemleft + myListView1.Columns[3].Width) && e.X > subitemleft && item.IsFolder == false)
+                            int subitemleft = item.Bounds.Right - listViewBrowse.Columns[3].Width;
+                            if (e.X < (subitemleft + listViewBrowse.Columns[3].Width) && e.X > subitemleft && item.IsFolder == false)
                             {
                                 cursorchangeflag = true;
                                 Cursor = Cursors.Hand;
-                                Font font = GHelper.GetFont();
                                 Font subfont = item.SubItems[3].Font;
                                 if (subfont.Underline == false)
                                 {
@@ -824,7 +811,6 @@ namespace Dalvonia
                         }
                         if (item.IsFolder)
                         {
-                            Font font = GHelper.GetFont();
                             Font textfont = item.Font;
                             if (textfont.Underline == true)
                             {
@@ -833,7 +819,6 @@ namespace Dalvonia
                         }
                         else if (!this._CurrentMachine.IsMac())
                         {
-                            Font font = GHelper.GetFont();
                             Font subfont = item.SubItems[3].Font;
                             if (subfont.Underline == true)
                             {

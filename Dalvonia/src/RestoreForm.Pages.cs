@@ -200,12 +200,12 @@ namespace Dalvonia
             Comparer<ListViewItem> oComparer = Comparer<ListViewItem>.Create((a, b) => column == 0
                 ? string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase)
                 : GetSortNumber(a, column).CompareTo(GetSortNumber(b, column)));
-            IEnumerable<ListViewItem> items = myListView1.Items.Cast<ListViewItem>();
+            IEnumerable<ListViewItem> items = listViewBrowse.Items.Cast<ListViewItem>();
             ListViewItem[] arrSorted = (order == SortOrder.Descending ? items.OrderByDescending(i => i, oComparer) : items.OrderBy(i => i, oComparer)).ToArray();
-            myListView1.BeginUpdate();
-            myListView1.Items.Clear();
-            myListView1.Items.AddRange(arrSorted);
-            myListView1.EndUpdate();
+            listViewBrowse.BeginUpdate();
+            listViewBrowse.Items.Clear();
+            listViewBrowse.Items.AddRange(arrSorted);
+            listViewBrowse.EndUpdate();
         }
 
         // an empty or missing tag counts as 0
@@ -216,7 +216,7 @@ namespace Dalvonia
             return llValue;
         }
 
-        private void myListView1_ColumnClick(object sender, ColumnClickEventArgs e)
+        private void listViewBrowse_ColumnClick(object sender, ColumnClickEventArgs e)
         {
             // The same column again turns the order round; a new column starts ascending.
             if (e.Column == sortColumn && sorting == SortOrder.Ascending)
@@ -229,12 +229,12 @@ namespace Dalvonia
 
         private void AddItem(MyListViewItem item)
         {
-            myListView1.Items.Add(item);
+            listViewBrowse.Items.Add(item);
         }
 
         private void AddRestoreItem(MyListViewItem item)
         {
-            myListView2.Items.Add(item);
+            listViewRestore.Items.Add(item);
         }
 
         /// <summary>

@@ -384,11 +384,11 @@ namespace Dalvonia
 
             // Icon size follows the horizontal DPI so the icons scale on high-DPI screens.
             int iDPIBased = GetBitmapOnDpi(DpiChecker.Instance(this).dpiHorizontalResolution);
-            myListView1.SmallImageList = imagelist;
-            this.myListView1.SmallImageList.ImageSize = new System.Drawing.Size(iDPIBased, iDPIBased);
+            listViewBrowse.SmallImageList = imagelist;
+            this.listViewBrowse.SmallImageList.ImageSize = new System.Drawing.Size(iDPIBased, iDPIBased);
 
 
-            myListView1.Columns.Clear();
+            listViewBrowse.Columns.Clear();
             ColumnHeader nameColumn = new ColumnHeader();
             nameColumn.Name = "_Name";
             nameColumn.Text = GHelper.GetResourceString("LISTVIEW_NAME_HEADER", true);
@@ -413,27 +413,27 @@ namespace Dalvonia
             VersionColumn.Width = 150;
             VersionColumn.TextAlign = HorizontalAlignment.Left;
 
-            myListView1.Columns.Add(nameColumn);
-            myListView1.Columns.Add(modDateColumn);
-            myListView1.Columns.Add(SizeColumn);
-            myListView1.Columns.Add(VersionColumn);
+            listViewBrowse.Columns.Add(nameColumn);
+            listViewBrowse.Columns.Add(modDateColumn);
+            listViewBrowse.Columns.Add(SizeColumn);
+            listViewBrowse.Columns.Add(VersionColumn);
 
-            myListView2.Columns.Clear();
-            ColumnHeader nameColumn2 = new ColumnHeader();
-            nameColumn2.Name = "_Path";
-            nameColumn2.Text = GHelper.GetResourceString("PATH", true);
-            nameColumn2.Width = 340;
-            nameColumn2.TextAlign = HorizontalAlignment.Left;
-            myListView2.Columns.Add(nameColumn2);
+            listViewRestore.Columns.Clear();
+            ColumnHeader pathColumn = new ColumnHeader();
+            pathColumn.Name = "_Path";
+            pathColumn.Text = GHelper.GetResourceString("PATH", true);
+            pathColumn.Width = 340;
+            pathColumn.TextAlign = HorizontalAlignment.Left;
+            listViewRestore.Columns.Add(pathColumn);
 
             //setting lef for some controls in the panel
-            lnkSelectAll.Left = myListView1.Left;
+            lnkSelectAll.Left = listViewBrowse.Left;
             lnkClearAll.Left = lnkSelectAll.Right + 5;
             // The show-deleted check box moves left when both links are hidden, so it never leaves
             // an empty gap.
             if (lnkSelectAll.Visible == false && lnkClearAll.Visible == false)
             {
-                ckbShowDeleted.Left = myListView1.Left;
+                ckbShowDeleted.Left = listViewBrowse.Left;
             }
             else
             {
@@ -455,11 +455,11 @@ namespace Dalvonia
 
             // These widths override the ones given when the columns were created, so the smaller
             // set is the one shown.
-            myListView1.Columns[0].Width = 150;
-            myListView1.Columns[1].Width = 100;
-            myListView1.Columns[2].Width = 50;
-            myListView1.Columns[3].Width = 75;
-            myListView2.Columns[0].Width = 350;
+            listViewBrowse.Columns[0].Width = 150;
+            listViewBrowse.Columns[1].Width = 100;
+            listViewBrowse.Columns[2].Width = 50;
+            listViewBrowse.Columns[3].Width = 75;
+            listViewRestore.Columns[0].Width = 350;
 
             LoadBrowseColors();
         }//InitializeBrowserViewPanel
@@ -515,7 +515,7 @@ namespace Dalvonia
         {
             try
             {
-                myListView2.Items.Clear();
+                listViewRestore.Items.Clear();
                 btnRemoveItemSelected.BackColor = ThemeLoader.GetColor(ColorIds.IDC_LINK_DISABLED);
                 btnRemoveItemSelected.Enabled = false;
                 lblSelectedNoItems.Visible = true;
@@ -577,7 +577,7 @@ namespace Dalvonia
             string sPath = (string)args[1];
             bool bIsColdStorage = (bool)args[2];
 
-            myListView1.Items.Clear();
+            listViewBrowse.Items.Clear();
             if (files.Count > 0)
             {
                 // Listings are cached under a hash of the folder path. Fetching the same path
@@ -598,7 +598,7 @@ namespace Dalvonia
 
                 // BeginUpdate and EndUpdate keep the list from repainting after every item it
                 // adds.
-                myListView1.BeginUpdate();
+                listViewBrowse.BeginUpdate();
 
                 foreach (Files file in files)
                 {
@@ -606,16 +606,16 @@ namespace Dalvonia
                 }
 
 
-                myListView1.EndUpdate();
-                foreach (ListViewItem item in myListView1.Items)
+                listViewBrowse.EndUpdate();
+                foreach (ListViewItem item in listViewBrowse.Items)
                 {
                     // The columns are auto-sized again for every item whose size text is filled
                     // in. The result is the same as sizing once after such an item is found.
                     if (item.SubItems[2].Text != "")
                     {
-                        myListView1.Columns[1].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
-                        myListView1.Columns[2].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
-                        myListView1.Columns[3].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
+                        listViewBrowse.Columns[1].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
+                        listViewBrowse.Columns[2].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
+                        listViewBrowse.Columns[3].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
                     }
                 }
 
