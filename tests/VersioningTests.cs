@@ -13,8 +13,8 @@ using ZetaLongPaths;
 
 namespace Dalvonia.Tests
 {
-    // The snapshot database (001) through DBVersioningManager, one test per job of issue 2 and
-    // then the rules those jobs rest on. All tests share static state, so they stay in one class.
+    // The snapshot database through DBVersioningManager, one test per job and then the rules
+    // those jobs rest on. All tests share static state, so they stay in one class.
     public class VersioningTests : IDisposable
     {
         private readonly string m_sDir = Path.Combine(Path.GetTempPath(), "vt_" + Guid.NewGuid().ToString("N"));
@@ -100,7 +100,6 @@ namespace Dalvonia.Tests
             }
         }
 
-        // job 1
         [Fact]
         public void OpenCreatesTablesUpgradesOldTableAndTerminateCloses()
         {
@@ -131,7 +130,6 @@ namespace Dalvonia.Tests
             Assert.False(Open(true).m_bIsOK);
         }
 
-        // job 2
         [Fact]
         public void AddItemInsertsUpdatesSetsOverlayAndRestartsWatchTimer()
         {
@@ -155,7 +153,6 @@ namespace Dalvonia.Tests
             Assert.Equal(2ul | 17179869184ul, vi.m_flags);
         }
 
-        // job 3
         [Fact]
         public void IsBackupNeededCountsNewAndModifiedFiles()
         {
@@ -261,7 +258,6 @@ namespace Dalvonia.Tests
             }
         }
 
-        // job 4
         [Fact]
         public void SerializeIntoWritesRecordsThatDeserializeFromLoads()
         {
@@ -297,7 +293,6 @@ namespace Dalvonia.Tests
             Assert.Equal(2, copy.GetDeletedItems().Count);
         }
 
-        // job 5
         [Fact]
         public void RecordsAreReadByKeyPageFlagFolderAndSnapshot()
         {
@@ -338,7 +333,6 @@ namespace Dalvonia.Tests
             Assert.False(m.IsBackedup(sPath));
         }
 
-        // job 6
         [Fact]
         public void HandleDeletedItemsRemovesMissingFilesOnUSBDrivesOnly()
         {
@@ -398,7 +392,6 @@ namespace Dalvonia.Tests
             Assert.False(m.IsBackedup(sFolder));
         }
 
-        // job 7
         [Fact]
         public void RenamesMoveFilesAndFolderChildren()
         {
@@ -437,7 +430,6 @@ namespace Dalvonia.Tests
             Assert.Null(Row(m, Path.Combine(m_sDir, "never.txt")).m_sItemFullPath);
         }
 
-        // job 8
         [Fact]
         public void BulkRemovalKeepsOCRRows()
         {
@@ -476,7 +468,6 @@ namespace Dalvonia.Tests
             Assert.Equal(sScanOcr, Row(m, sScanOcr).m_sItemFullPath);
         }
 
-        // job 9
         [Fact]
         public void CompressionEngineVersionIsStoredAndReadBack()
         {
@@ -489,7 +480,6 @@ namespace Dalvonia.Tests
             Assert.Equal(-1, m.GetNewCompressionEngineVersion());
         }
 
-        // job 10
         [Fact]
         public void DeleteCorruptPSTFilesRemovesRowsAndSignaturesUnlessEditionMode1()
         {
@@ -528,7 +518,6 @@ namespace Dalvonia.Tests
             }
         }
 
-        // job 11
         [Fact]
         public void SkippedFilesComeFromPendingDatabase()
         {
